@@ -1,0 +1,78 @@
+using System;
+using System.Threading;
+using System.Runtime.InteropServices;
+
+namespace CARMAContextMenuHandler
+{
+    /// <summary>
+    /// Shows LoadingForm modally on its own thread so the wizard thread can keep working;
+    /// StartThread and StopThread share the static fields, so only one loader at a time is
+    /// supported.
+    /// </summary>
+    public class LoadFormHandler
+    {
+        public static ThreadStart threadStartDelegate;
+        public static Thread loadingFormThread;
+        public static LoadingForm loadForm;
+
+        public static void StartThread()
+        {
+            threadStartDelegate = new ThreadStart(formLoadStarted);
+            loadingFormThread = new Thread(threadStartDelegate);
+            // The form is created on the calling thread before the new thread starts, so
+            // formLoadStarted never sees a null loadForm.
+            loadForm = new LoadingForm();
+            loadingFormThread.Start();
+        }
+
+        public static void StopThread()
+        {
+            try
+            {
+                // SendMessage blocks until the loading form's thread handles WM_CLOSE; a non-zero
+                // result is read as the close not being handled, so the thread is aborted instead.
+                if ((System.IntPtr)SendMessage(loadForm.Handle, WM_CLOSE, 0, 0) != (System.IntPtr)0)
+                {
+                    HardThreadKill();
+                }
+            }
+            catch
+            {
+                // Any failure to reach the window, such as a handle that is not created yet or a
+                // null form, falls back to aborting the thread.
+                HardThreadKill();
+            }
+        }
+
+        private static void HardThreadKill()
+        {
+            try
+            {
+                if (loadingFormThread != null)
+                {
+                    if (loadingFormThread.IsAlive)
+                    {
+                        // Abort is the last resort here; exceptions it raises are swallowed so
+                        // stopping the loader never fails the caller.
+                        loadingFormThread.Abort();
+                    }
+                }
+            }
+            catch
+            {
+
+            }
+        }
+
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern System.IntPtr SendMessage(System.IntPtr hWnd, uint Msg, int Wparam, int Lparam);
+        static uint WM_CLOSE = 0x0010; // close Windows
+        [STAThread]
+        public static void formLoadStarted()
+        {
+
+            loadForm.ShowDialog();
+        }
+
+    }
+}
