@@ -29,12 +29,9 @@ namespace CARMAContextMenuHandler
         {
             try
             {
-                // SendMessage blocks until the loading form's thread handles WM_CLOSE; a non-zero
-                // result is read as the close not being handled, so the thread is aborted instead.
-                if ((System.IntPtr)SendMessage(loadForm.Handle, WM_CLOSE, 0, 0) != (System.IntPtr)0)
-                {
-                    HardThreadKill();
-                }
+                // Invoke blocks until the loading form's thread has closed the form; SendMessage
+                // with WM_CLOSE closes nothing under Mono.
+                loadForm.Invoke(new System.Windows.Forms.MethodInvoker(loadForm.Close));
             }
             catch
             {

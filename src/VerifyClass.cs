@@ -27,6 +27,10 @@ namespace CARMAContextMenuHandler
             this.strResultDialogTitle = strNewResultDialogTitle;
             this.bResultDialogNeedsSignSelection = bResultDialogNeedsSignSelection;
         }
+        public void Verify(string strCryptoAxInitString, string strPKIInitString, string strFileName2, string strFileName, ref System.Collections.Generic.List<string> userStoreAddressList, bool bThrowExceptions, bool bIgnoreExtension)
+        {
+            throw new NotImplementedException("verify");
+        }
         public int GetSelectedSignatureIndex()
         {
             return iSelectedSignatureIndex;

@@ -1,0 +1,13 @@
+using System;
+using System.Windows.Forms;
+
+namespace CARMAContextMenuHandler
+{
+    public class SignatureVerificationResultForm : Form
+    {
+        public SignatureVerificationResultForm()
+        {
+            throw new NotImplementedException("verify");
+        }
+    }
+}

@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CARMAContextMenuHandler.Tests
+{
+    /// <summary>
+    /// Answers the windows that a test opens: a WinForms timer on the test's thread looks at the
+    /// last open form, hands it to the test's handler, and records the captions seen. Every test
+    /// starts with settings of its own in a new temporary folder.
+    /// </summary>
+    public class Ui : IDisposable
+    {
+        public readonly List<string> Captions = new List<string>();
+        public readonly string Folder;
+        private readonly Timer timer = new Timer();
+        private readonly Dictionary<Form, bool> handled = new Dictionary<Form, bool>();
+
+        /// <summary>
+        /// Called for each new form; return true once the form is dealt with. A form that the
+        /// handler leaves alone is closed after ten seconds, so no test hangs.
+        /// </summary>
+        public Func<Form, bool> Handler = form => false;
+
+        public Ui()
+        {
+            Folder = Path.Combine(Path.GetTempPath(), "carma-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Folder);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Folder, "config"));
+            Environment.SetEnvironmentVariable("CARMA_OUTBOX", Path.Combine(Folder, "outbox"));
+            timer.Interval = 100;
+            timer.Tick += Tick;
+            timer.Start();
+        }
+
+        private DateTime deadline = DateTime.MaxValue;
+
+        private void Tick(object sender, EventArgs e)
+        {
+            Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
+            if (form == null || (handled.ContainsKey(form) && handled[form]))
+            {
+                return;
+            }
+            if (!handled.ContainsKey(form))
+            {
+                handled[form] = false;
+                Captions.Add(form.Text);
+                deadline = DateTime.Now.AddSeconds(10);
+            }
+            if (Handler(form))
+            {
+                handled[form] = true;
+            }
+            else if (DateTime.Now > deadline)
+            {
+                handled[form] = true;
+                form.Close();
+            }
+        }
+
+        /// <summary>
+        /// Presses the form's button with this text, or sets the result of a message box.
+        /// </summary>
+        public static void Press(Form form, DialogResult result)
+        {
+            form.DialogResult = result;
+        }
+
+        public static Control Find(Control parent, string name)
+        {
+            return parent.Controls.Find(name, true).FirstOrDefault();
+        }
+
+        public void Dispose()
+        {
+            timer.Stop();
+            timer.Dispose();
+        }
+    }
+}
