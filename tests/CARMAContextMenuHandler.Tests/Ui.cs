@@ -72,6 +72,15 @@ namespace CARMAContextMenuHandler.Tests
             form.DialogResult = result;
         }
 
+        /// <summary>
+        /// The path of a file in the test's folder as Windows writes it; the program splits paths
+        /// at backslashes, and MONO_IOMAP=all maps them back.
+        /// </summary>
+        public string Win(string name)
+        {
+            return Path.Combine(Folder, name).Replace('/', '\\');
+        }
+
         public static Control Find(Control parent, string name)
         {
             return parent.Controls.Find(name, true).FirstOrDefault();
