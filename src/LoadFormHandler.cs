@@ -30,7 +30,9 @@ namespace CARMAContextMenuHandler
             try
             {
                 // Invoke blocks until the loading form's thread has closed the form; SendMessage
-                // with WM_CLOSE closes nothing under Mono.
+                // with WM_CLOSE closes nothing under Mono. A form that is still being shown is
+                // waited for, as Invoke needs its handle.
+                while (loadingFormThread.IsAlive && !loadForm.IsHandleCreated) Thread.Sleep(10);
                 loadForm.Invoke(new System.Windows.Forms.MethodInvoker(loadForm.Close));
             }
             catch

@@ -91,10 +91,10 @@ namespace CARMAContextMenuHandler
                     break;
 
                 case (int)ContextMenuHandler.Command.SignEmail:
-                    // SignEmail gets the same layout as Verify: the signature first, then the
-                    // optional document.
-                    AddParameter(metadataDictionary, "Parameter1", FileType.Sign, InOutParameter.In, false);
-                    AddParameter(metadataDictionary, "Parameter2", FileType.Document, InOutParameter.In, true);
+                    // SignEmail signs like Sign, so it gets Sign's layout: the document, then the
+                    // optional signature file.
+                    AddParameter(metadataDictionary, "Parameter1", FileType.Document, InOutParameter.In, false);
+                    AddParameter(metadataDictionary, "Parameter2", FileType.Sign, InOutParameter.Out, true);
                     break;
 
                 // Settings and DeleteProfile take no files, so the dictionary is returned as

@@ -26,7 +26,7 @@ namespace CARMAContextMenuHandler
                 // any failure a message is shown and an empty path is returned.
                 RegistryKey system = Registry.ClassesRoot.CreateSubKey("CARMAContextMenuHandler.ContextMenuHandler\\CLSID", RegistryKeyPermissionCheck.ReadSubTree);
                 string currClsid = Convert.ToString(system.GetValue(""));
-                string strPathKeyPath = "\\CLSID\\" + currClsid + "\\InprocServer32";
+                string strPathKeyPath = "CLSID\\" + currClsid + "\\InprocServer32";
                 string strRegKeyValue = Convert.ToString(Registry.ClassesRoot.CreateSubKey(strPathKeyPath, RegistryKeyPermissionCheck.ReadSubTree).GetValue("CodeBase"));
                 string strRegKeyRemove = "file:\\\\\\";
                 strResult = strRegKeyValue.Substring(strRegKeyRemove.Length);
@@ -569,8 +569,8 @@ namespace CARMAContextMenuHandler
 
         /// <summary>
         /// The order is the EOSExtension entry first, then the ContextMenuHandler registration in
-        /// both registry views, then ProfileMetadata, which is removed only from Wow6432Node. An
-        /// exception from any step skips the steps after it.
+        /// both registry views, then the ProfileMetadata registration in both. An exception from any
+        /// step skips the steps after it.
         /// </summary>
         private static void UnregisterObject(bool throwOnError)
         {
@@ -592,6 +592,7 @@ namespace CARMAContextMenuHandler
                     }
 
                     clsid = "{C16D3D53-BA37-4e2d-9DA2-55A9DEC71749}";
+                    RemoveCOMInformation(key, clsid, "CARMAContextMenuHandler.ProfileMetadata");
                     if (x64LocalMachineKey != null)
                     {
                         RemoveCOMInformation(x64LocalMachineKey, clsid, "CARMAContextMenuHandler.ProfileMetadata");

@@ -38,30 +38,46 @@ namespace CARMAContextMenuHandler.Tests
             timer.Start();
         }
 
-        private DateTime deadline = DateTime.MaxValue;
+        private readonly HashSet<Form> running = new HashSet<Form>();
+        private readonly Dictionary<Form, DateTime> deadlines = new Dictionary<Form, DateTime>();
 
+        /// <summary>
+        /// The handler runs from the form's message queue, not inside the tick, so a window it
+        /// opens is handled in turn while it waits.
+        /// </summary>
         private void Tick(object sender, EventArgs e)
         {
-            Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
-            if (form == null || (handled.ContainsKey(form) && handled[form]))
+            Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && !(f is LoadingForm));
+            if (form == null || handled.ContainsKey(form) || running.Contains(form))
             {
                 return;
             }
-            if (!handled.ContainsKey(form))
+            if (!deadlines.ContainsKey(form))
             {
-                handled[form] = false;
                 Captions.Add(form.Text);
-                deadline = DateTime.Now.AddSeconds(10);
+                deadlines[form] = DateTime.Now.AddSeconds(10);
             }
-            if (Handler(form))
-            {
-                handled[form] = true;
-            }
-            else if (DateTime.Now > deadline)
+            if (DateTime.Now > deadlines[form])
             {
                 handled[form] = true;
                 form.Close();
+                return;
             }
+            running.Add(form);
+            form.BeginInvoke(new MethodInvoker(() =>
+            {
+                try
+                {
+                    if (Handler(form))
+                    {
+                        handled[form] = true;
+                    }
+                }
+                finally
+                {
+                    running.Remove(form);
+                }
+            }));
         }
 
         /// <summary>
