@@ -27,9 +27,75 @@ namespace CARMAContextMenuHandler
             this.strResultDialogTitle = strNewResultDialogTitle;
             this.bResultDialogNeedsSignSelection = bResultDialogNeedsSignSelection;
         }
+        /// <summary>
+        /// Checks the signature strFileName against the document strFileName2, or, when
+        /// strFileName2 is empty, as an attached signature, and shows the result. With
+        /// bThrowExceptions an error is shown and then thrown to the caller; bIgnoreExtension
+        /// skips the question about a signature file without the signature extension.
+        /// </summary>
         public void Verify(string strCryptoAxInitString, string strPKIInitString, string strFileName2, string strFileName, ref System.Collections.Generic.List<string> userStoreAddressList, bool bThrowExceptions, bool bIgnoreExtension)
         {
-            throw new NotImplementedException("verify");
+            this.strCryptoAxInitString = strCryptoAxInitString;
+            this.strPKIInitString = strPKIInitString;
+            // The component takes the document and the signature, or an attached signature alone
+            // (strSigFileName empty); the handlers below pass the fields on in that form.
+            bIsAttachedSignature = (strFileName2 == "");
+            this.strFileName = bIsAttachedSignature ? strFileName : strFileName2;
+            this.strSigFileName = bIsAttachedSignature ? "" : strFileName;
+            iSelectedSignatureIndex = -1;
+            // The result and any question replace the loading window.
+            LoadFormHandler.StopThread();
+
+            string strName = strFileName.Substring(strFileName.LastIndexOf("\\") + 1);
+            string strExtension = (strName.LastIndexOf(".") == -1) ? "" : strName.Substring(strName.LastIndexOf("."));
+            if (!bIgnoreExtension)
+            {
+                // The expected extension is the signature file mask of the default signing
+                // profile; with no such profile it stays the default mask of a new profile.
+                ApplicationConfiguration applicationConfiguration = new ApplicationConfiguration();
+                ProfileConfiguration profileConfiguration = new ProfileConfiguration(applicationConfiguration.ProfileFolder);
+                profileConfiguration.ReadProfileByIndex(applicationConfiguration.DefaultSignProfile);
+                string strMask = profileConfiguration.signatureParams.strSignatureFileMask;
+                if (strExtension != strMask
+                    && MessageBox.Show("Расширение файла подписи \"" + strExtension + "\" не соответствует расширению файлов подписи \"" + strMask + "\"\r\nВы уверены, что хотите продолжить?", "Несоответствие маски файла", MessageBoxButtons.YesNo) == DialogResult.No)
+                    return;
+            }
+
+            string strResult;
+            try
+            {
+                EosPKI.Init(strPKIInitString);
+                SignatureVerificationMasterTreeHandler = new PKITreeHandler(EosPKI, 0);
+                SignatureVerificationMasterTreeHandler.SetCurrentStore(ref userStoreAddressList);
+                EosCrypto.Init2(strCryptoAxInitString);
+                strResult = EosCrypto.Verify(this.strFileName, bIsAttachedSignature ? "attached" : strSigFileName);
+            }
+            catch (System.Runtime.InteropServices.COMException e)
+            {
+                MessageBox.Show("Не удалось инициализировать компоненты!\r\nСообщение об ошибке: " + e.Message + ".", "Ошибка инициализации компонент");
+                if (bThrowExceptions)
+                    throw;
+                return;
+            }
+            if (strResult.IndexOf("ERROR") != -1)
+            {
+                MessageBox.Show("Не удалось проверить подпись.\r\nСообщение об ошибке: " + strResult + ".", "Ошибка проверки подписи");
+                if (bThrowExceptions)
+                    throw new Exception(strResult);
+                return;
+            }
+
+            // The name proposed for an extracted document is the signature's name without its
+            // extension.
+            signatureVerificationResultForm = new SignatureVerificationResultForm(strResultDialogTitle, strResult, bIsAttachedSignature, bResultDialogNeedsSignSelection, strName.Substring(0, strName.Length - strExtension.Length));
+            signatureVerificationResultForm.ShowCert2 += signatureVerificationResultForm_ShowCert2;
+            signatureVerificationResultForm.CanDoShowCert2 += signatureVerificationResultForm_CanDoShowCert2;
+            signatureVerificationResultForm.ShowSign += signatureVerificationResultForm_ShowSign;
+            signatureVerificationResultForm.CanDoShowSign += signatureVerificationResultForm_CanDoShowSign;
+            signatureVerificationResultForm.ExtractFileFromSignature += signatureVerificationResultForm_ExtractFileFromSignature;
+            if (signatureVerificationResultForm.ShowDialog() == DialogResult.OK)
+                iSelectedSignatureIndex = signatureVerificationResultForm.iSelectedSignatureIndex;
+            signatureVerificationResultForm.Dispose();
         }
         public int GetSelectedSignatureIndex()
         {
