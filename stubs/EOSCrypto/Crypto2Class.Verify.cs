@@ -56,7 +56,7 @@ namespace EOSCrypto
                 certificates.AddRange(EOSPKILib.CertificateStores.Current.Where(Directory.Exists).SelectMany(EOSPKILib.CertificateStores.Read).Select(c => c.Certificate));
                 StringBuilder lines = new StringBuilder();
                 int index = 0;
-                Report(signed.GetSignerInfos(), 0, certificates, lines, ref index);
+                ReportSigners(signed.GetSignerInfos(), 0, certificates, lines, ref index);
                 return (lines.ToString().Contains("\tNEED") ? "NEED" : "DONE") + "\r\n" + lines;
             }
             catch (Exception e)
@@ -65,7 +65,7 @@ namespace EOSCrypto
             }
         }
 
-        private static void Report(SignerInformationStore signers, int level, List<X509Certificate> certificates, StringBuilder lines, ref int index)
+        private static void ReportSigners(SignerInformationStore signers, int level, List<X509Certificate> certificates, StringBuilder lines, ref int index)
         {
             foreach (SignerInformation signer in signers.GetSigners())
             {
@@ -77,7 +77,7 @@ namespace EOSCrypto
                 {
                     status = "NEED нет сертификата подписавшего (серийный номер " + signer.SignerID.SerialNumber.ToString(16).ToUpperInvariant() + ")";
                 }
-                else if (!Verified(signer, certificate))
+                else if (!SignatureMatches(signer, certificate))
                 {
                     status = "INVALID ЭП не соответствует подписанным данным";
                 }
@@ -91,11 +91,11 @@ namespace EOSCrypto
                 }
                 lines.Append(index++ + "\t" + level + "\t" + (certificate == null ? "#" + signer.SignerID.SerialNumber.ToString(16).ToUpperInvariant() : EOSPKILib.CertificateStores.IdOf(certificate))
                     + "\t" + (signingTime.HasValue ? signingTime.Value.ToString("dd.MM.yyyy HH:mm:ss") : "") + "\t" + status + "\r\n");
-                Report(signer.GetCounterSignatures(), level + 1, certificates, lines, ref index);
+                ReportSigners(signer.GetCounterSignatures(), level + 1, certificates, lines, ref index);
             }
         }
 
-        private static bool Verified(SignerInformation signer, X509Certificate certificate)
+        private static bool SignatureMatches(SignerInformation signer, X509Certificate certificate)
         {
             try
             {
@@ -114,7 +114,15 @@ namespace EOSCrypto
         /// </summary>
         public void ShowSign(string file, string sigFile)
         {
-            CmsSignedData signed = new CmsSignedData(ReadContainer(sigFile == "" ? file : sigFile));
+            CmsSignedData signed;
+            try
+            {
+                signed = new CmsSignedData(ReadContainer(sigFile == "" ? file : sigFile));
+            }
+            catch (Exception exc)
+            {
+                throw new System.Runtime.InteropServices.COMException("ERROR " + exc.Message);
+            }
             using (Form form = new Form())
             {
                 TextBox text = new TextBox();
