@@ -119,6 +119,7 @@ namespace CARMAContextMenuHandler.Tests
                 new ContextMenuHandler().VerifySignature("", ui.Win("in\\c.txt.sig"), false);
                 Assert.Equal(new byte[] { 7, 8, 9 }, File.ReadAllBytes(Path.Combine(ui.Folder, "in", "c.txt")));
                 Assert.Contains("Сохранение файла", ui.Captions);
+                Assert.Contains("Certificate " + Stores.Alice, ui.Captions);
                 Assert.Contains("Электронная подпись", ui.Captions);
                 Assert.DoesNotContain(ui.Captions, c => c.StartsWith("Ошибка"));
             }
