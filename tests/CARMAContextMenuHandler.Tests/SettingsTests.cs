@@ -1,0 +1,144 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace CARMAContextMenuHandler.Tests
+{
+    public class SettingsTests
+    {
+        private static int AddProfile(string folder, string name, int type)
+        {
+            ProfileConfiguration profile = new ProfileConfiguration(folder);
+            profile.strProfileName = name;
+            profile.iProfileType = type;
+            Assert.True(profile.WriteProfile());
+            return profile.iProfileIndex;
+        }
+
+        /// <summary>
+        /// Clicks after the handler has returned, so that a dialog the click opens is answered.
+        /// </summary>
+        private static void Click(Form form, string button)
+        {
+            form.BeginInvoke((Action)(() => ((Button)Ui.Find(form, button)).PerformClick()));
+        }
+
+        private static string[] Names(string folder)
+        {
+            return new ProfileConfiguration(folder).GetProfileListByType(-1).Select(p => p.strProfileName).ToArray();
+        }
+
+        [Fact]
+        public void DeleteProfile()
+        {
+            using (Ui ui = new Ui())
+            {
+                ApplicationConfiguration conf = Stores.Configure(ui);
+                int sign = AddProfile(conf.ProfileFolder, "S1", 0);
+                int encrypt = AddProfile(conf.ProfileFolder, "E1", 1);
+                AddProfile(conf.ProfileFolder, "E2", 1);
+                conf.DefaultSignProfile = sign;
+                conf.DefaultEncryptProfile = encrypt;
+                conf.DefaultDecryptProfile = 3 + 4;
+                conf.SaveCurrentConfiguration();
+                // No profile chosen, then No, then Yes to deleting E1 (the default); then close.
+                string[] answers = { "", "No", "Yes" };
+                int step = 0;
+                bool asked = false;
+                string[] listed = null;
+                ui.Handler = form =>
+                {
+                    if (form is ProfileDeleteForm)
+                    {
+                        if (asked)
+                        {
+                            return false;
+                        }
+                        if (step == answers.Length)
+                        {
+                            form.Close();
+                            return true;
+                        }
+                        TreeView tree = (TreeView)Ui.Find(form, "profileTree");
+                        listed = listed ?? tree.Nodes.Cast<TreeNode>().SelectMany(n => n.Nodes.Cast<TreeNode>()).Select(n => n.Text).ToArray();
+                        tree.SelectedNode = step == 0 ? tree.Nodes[1] : tree.Nodes[1].Nodes[0];
+                        Click(form, "deleteButton");
+                        asked = true;
+                        return false;
+                    }
+                    Ui.Press(form, answers[step] == "Yes" ? DialogResult.Yes : answers[step] == "No" ? DialogResult.No : DialogResult.OK);
+                    step++;
+                    asked = false;
+                    return true;
+                };
+                Program.Main(new[] { "/MethodName:DeleteProfile" });
+                Assert.Equal(new[] { "S1", "E1", "E2" }, listed);
+                Assert.Equal(new[] { "Удаление профиля", "Удаление профиля", "Удаление профиля", "Удаление профиля" }, ui.Captions.ToArray());
+                Assert.Equal(new[] { "S1", "E2" }, Names(conf.ProfileFolder));
+                ApplicationConfiguration saved = new ApplicationConfiguration();
+                Assert.Equal(sign, saved.DefaultSignProfile);
+                Assert.Equal(3 + 3, saved.DefaultEncryptProfile);
+                Assert.Equal(3 + 4, saved.DefaultDecryptProfile);
+            }
+        }
+            [Fact]
+        public void DefaultsMeanTheChoiceInTheChosenFolder()
+        {
+            using (Ui ui = new Ui())
+            {
+                string a = Path.Combine(ui.Folder, "a"), b = Path.Combine(ui.Folder, "b");
+                AddProfile(a, "S1", 0);
+                AddProfile(a, "E1", 1);
+                AddProfile(a, "S2", 0);
+                AddProfile(a, "D1", 1 + 1);
+                AddProfile(b, "T1", 0);
+                AddProfile(b, "T2", 0);
+                AddProfile(b, "T3", 0);
+                ApplicationConfiguration conf = new ApplicationConfiguration();
+                conf.ProfileFolder = a;
+                conf.DefaultSignProfile = 3;
+                conf.DefaultEncryptProfile = 4 + 3;
+                conf.DefaultDecryptProfile = 4;
+                conf.SaveCurrentConfiguration();
+                string[] seen = new string[3];
+                // Cancel keeps the saved settings, even with the folder changed in the window.
+                ui.Handler = form =>
+                {
+                    ((TextBox)Ui.Find(form, "profileFolderTextBox")).Text = b;
+                    Click(form, "cancelButton");
+                    return true;
+                };
+                using (ContextMenuHandlerConfiguration window = new ContextMenuHandlerConfiguration())
+                {
+                    window.ShowDialog();
+                    Assert.Equal(a, window.CurrentConfiguration.ProfileFolder);
+                }
+                Assert.Equal(a, new ApplicationConfiguration().ProfileFolder);
+                ui.Handler = form =>
+                {
+                    ComboBox sign = (ComboBox)Ui.Find(form, "defaultSignProfileComboBox");
+                    seen[0] = sign.Text + "," + Ui.Find(form, "defaultEncryptProfileComboBox").Text + "," + Ui.Find(form, "defaultDecryptProfileComboBox").Text;
+                    // Index 3 is T3 in folder b, which the user did not choose.
+                    ((TextBox)Ui.Find(form, "profileFolderTextBox")).Text = b;
+                    seen[1] = sign.Text + "," + sign.Items.Count;
+                    sign.SelectedIndex = 2;
+                    ((CheckBox)Ui.Find(form, "useSrcFileFolderCheckBox")).Checked = true;
+                    Click(form, "saveButton");
+                    return true;
+                };
+                using (ContextMenuHandlerConfiguration window = new ContextMenuHandlerConfiguration())
+                {
+                    window.ShowDialog();
+                    Assert.Equal(b, window.CurrentConfiguration.ProfileFolder);
+                }
+                Assert.Equal("S2,не задан,D1", seen[0]);
+                Assert.Equal("не задан,4", seen[1]);
+                ApplicationConfiguration saved = new ApplicationConfiguration();
+                Assert.Equal(new[] { 2, 3 + 3, 3 + 4 }, new[] { saved.DefaultSignProfile, saved.DefaultEncryptProfile, saved.DefaultDecryptProfile });
+                Assert.Equal(ApplicationConfiguration.ResultFolderModes.UseSrcFileFolder, saved.ResultFolderMode);
+            }
+        }
+    }
+}
