@@ -17,12 +17,94 @@ namespace CARMAContextMenuHandler.Tests
             return profile.iProfileIndex;
         }
 
-        /// <summary>
-        /// Clicks after the handler has returned, so that a dialog the click opens is answered.
-        /// </summary>
         private static void Click(Form form, string button)
         {
-            form.BeginInvoke((Action)(() => ((Button)Ui.Find(form, button)).PerformClick()));
+            ((Button)Ui.Find(form, button)).PerformClick();
+        }
+
+        private static object[] Menu()
+        {
+            object menu = new Scripting.DictionaryClass();
+            new ContextMenuHandler().GetMenuStructure(ref menu);
+            return ((Scripting.Dictionary)menu).Keys();
+        }
+
+        [Fact]
+        public void FirstStart()
+        {
+            using (Ui ui = new Ui())
+            {
+                Stores.Configure(ui);
+                File.Delete(ApplicationConfiguration.ConfigurationFilePath);
+                Assert.Equal(new object[] { "NumberOfItems", "КАРМА", "ActiveOnVerbsOnly" }, Menu());
+                int step = 0;
+                ui.Handler = form =>
+                {
+                    switch (form.Text)
+                    {
+                        case "Настройки приложения":
+                            ((TextBox)Ui.Find(form, "profileFolderTextBox")).Text = Path.Combine(ui.Folder, "profiles");
+                            ((TextBox)Ui.Find(form, "pkiInitStringTextBox")).Text = "STORE_ROOT=\"" + Path.Combine(ui.Folder, "stores") + "\";";
+                            Click(form, "storesButton");
+                            Click(form, "saveButton");
+                            return true;
+                        case "Настройка хранилищ сертификатов":
+                            Click(form, new[] { "addUserStoreButton", "addEncryptStoreButton", "saveButton" }[step++]);
+                            return step == 3;
+                        case "Добавление хранилища в коллекцию хранилищ":
+                            TreeView stores = (TreeView)Ui.Find(form, "treeView1");
+                            // "My" is chosen at first.
+                            if (step == 2)
+                            {
+                                stores.SelectedNode = stores.Nodes.Cast<TreeNode>().First(n => n.Text == "AddressBook");
+                            }
+                            Click(form, "button1");
+                            return true;
+                    }
+                    return false;
+                };
+                Program.Main(new[] { "/RunConfig" });
+                Assert.Equal(new[] { "Настройки приложения", "Настройка хранилищ сертификатов", "Добавление хранилища в коллекцию хранилищ", "Добавление хранилища в коллекцию хранилищ" }, ui.Captions.ToArray());
+                ApplicationConfiguration saved = new ApplicationConfiguration();
+                Assert.Equal(new[] { "sscu:My" }, saved.UserStoreAddressList);
+                Assert.Equal(new[] { "sscu:AddressBook" }, saved.EncryptStoreAddressList);
+                Assert.Equal(new object[] { "NumberOfItems", "Подписать файл", "Подписать файл и отправить по e-mail", "Зашифровать файл", "Зашифровать файл и отправить по e-mail", "Flag5", "Проверить подпись", "Расшифровать файл", "Flag4", "КАРМА", "ActiveOnVerbsOnly" }, Menu());
+            }
+        }
+
+        [Fact]
+        public void WizardUsesTheChosenDefaults()
+        {
+            using (Ui ui = new Ui())
+            {
+                ApplicationConfiguration conf = Stores.Configure(ui);
+                ProfileConfiguration profile = new ProfileConfiguration(conf.ProfileFolder);
+                profile.strProfileName = "bob";
+                profile.iProfileType = 1;
+                profile.encryptionParams.strUserCert = Stores.Bob;
+                profile.encryptionParams.strRecepientCertificatesList.Add(Stores.Alice);
+                profile.encryptionParams.strEncryptedContainerFolder = Path.Combine(ui.Folder, "out");
+                profile.WriteProfile();
+                File.WriteAllText(Path.Combine(ui.Folder, "a.txt"), "text");
+                ui.Handler = form =>
+                {
+                    ((ComboBox)Ui.Find(form, "defaultEncryptProfileComboBox")).SelectedIndex = 1;
+                    ((CheckBox)Ui.Find(form, "useSrcFileFolderCheckBox")).Checked = true;
+                    Click(form, "saveButton");
+                    return true;
+                };
+                Program.Main(new[] { "/RunConfig" });
+                string[] seen = null;
+                ui.Handler = form =>
+                {
+                    seen = new[] { Ui.Find(form, "profileListComboBox").Text, Ui.Find(form, "encFileFolder").Text };
+                    form.Close();
+                    return true;
+                };
+                Program.Main(new[] { "/MethodName:Encrypt", "/FileName:" + ui.Win("a.txt") });
+                Assert.Equal(new[] { "Настройки приложения", "Мастер шифрования файлов" }, ui.Captions.ToArray());
+                Assert.Equal(new[] { "bob", ui.Win("a.txt").Replace("a.txt", "") }, seen);
+            }
         }
 
         private static string[] Names(string folder)
@@ -46,16 +128,11 @@ namespace CARMAContextMenuHandler.Tests
                 // No profile chosen, then No, then Yes to deleting E1 (the default); then close.
                 string[] answers = { "", "No", "Yes" };
                 int step = 0;
-                bool asked = false;
                 string[] listed = null;
                 ui.Handler = form =>
                 {
                     if (form is ProfileDeleteForm)
                     {
-                        if (asked)
-                        {
-                            return false;
-                        }
                         if (step == answers.Length)
                         {
                             form.Close();
@@ -65,12 +142,10 @@ namespace CARMAContextMenuHandler.Tests
                         listed = listed ?? tree.Nodes.Cast<TreeNode>().SelectMany(n => n.Nodes.Cast<TreeNode>()).Select(n => n.Text).ToArray();
                         tree.SelectedNode = step == 0 ? tree.Nodes[1] : tree.Nodes[1].Nodes[0];
                         Click(form, "deleteButton");
-                        asked = true;
                         return false;
                     }
                     Ui.Press(form, answers[step] == "Yes" ? DialogResult.Yes : answers[step] == "No" ? DialogResult.No : DialogResult.OK);
                     step++;
-                    asked = false;
                     return true;
                 };
                 Program.Main(new[] { "/MethodName:DeleteProfile" });
