@@ -26,7 +26,7 @@ namespace CARMAContextMenuHandler
                 // any failure a message is shown and an empty path is returned.
                 RegistryKey system = Registry.ClassesRoot.CreateSubKey("CARMAContextMenuHandler.ContextMenuHandler\\CLSID", RegistryKeyPermissionCheck.ReadSubTree);
                 string currClsid = Convert.ToString(system.GetValue(""));
-                string strPathKeyPath = "\\CLSID\\" + currClsid + "\\InprocServer32";
+                string strPathKeyPath = "CLSID\\" + currClsid + "\\InprocServer32";
                 string strRegKeyValue = Convert.ToString(Registry.ClassesRoot.CreateSubKey(strPathKeyPath, RegistryKeyPermissionCheck.ReadSubTree).GetValue("CodeBase"));
                 string strRegKeyRemove = "file:\\\\\\";
                 strResult = strRegKeyValue.Substring(strRegKeyRemove.Length);
