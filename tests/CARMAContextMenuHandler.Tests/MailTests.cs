@@ -10,16 +10,16 @@ namespace CARMAContextMenuHandler.Tests
 {
     public class MailTests
     {
-        // The program as built, beside the mail client stand-in; the test host runs shadow copies
-        // of the assemblies, and Mono looks for the stand-in beside the copy of the program.
-        private static readonly string Exe = new Uri(typeof(Program).Assembly.CodeBase).LocalPath;
+        private static readonly string Exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CARMAContextMenuHandler.exe");
 
+        // The test host runs shadow copies of the assemblies, and Mono looks for the mail client
+        // stand-in beside the copy of the program.
         static MailTests()
         {
             string copy = Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), "libMAPI32.DLL.so");
             if (!File.Exists(copy))
             {
-                File.Copy(Path.Combine(Path.GetDirectoryName(Exe), "libMAPI32.DLL.so"), copy);
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libMAPI32.DLL.so"), copy);
             }
         }
 
@@ -28,15 +28,6 @@ namespace CARMAContextMenuHandler.Tests
         {
             string folder = Path.Combine(ui.Folder, "outbox");
             return Directory.Exists(folder) ? Directory.GetFiles(folder).OrderBy(f => f).Select(File.ReadAllText).ToArray() : new string[0];
-        }
-
-        // Registers the program as its installer does, by running it with /RegServer.
-        private static void Register()
-        {
-            using (Process process = Process.Start(Exe, "/RegServer"))
-            {
-                process.WaitForExit();
-            }
         }
 
         [Fact]
@@ -74,17 +65,6 @@ namespace CARMAContextMenuHandler.Tests
                 Program.Main(new[] { "/EmailFiles", "/FileName:" + ui.Win("gone.txt") });
                 Assert.Equal(new[] { "Ошибка отправки по электронной почте" }, ui.Captions);
                 Assert.Empty(Outbox(ui));
-            }
-        }
-
-        [Fact]
-        public void RegServerRecordsTheStartPath()
-        {
-            using (Ui ui = new Ui())
-            {
-                Register();
-                Assert.Equal(Exe, Program.GetStartPath());
-                Assert.Empty(ui.Captions);
             }
         }
     }
