@@ -67,5 +67,66 @@ namespace CARMAContextMenuHandler.Tests
                 Assert.Empty(Outbox(ui));
             }
         }
+
+        // Waits for the run of the program that the operation starts to mail its result.
+        private static string[] Mailed(Ui ui)
+        {
+            for (int i = 0; i < 300 && Outbox(ui).Length == 0; i++)
+            {
+                Thread.Sleep(100);
+            }
+            return Outbox(ui);
+        }
+
+        // Settings with the test's certificate stores, results beside the source, a document, and
+        // the program registered by its own /RegServer, so that it can start itself to mail.
+        private static void Setup(Ui ui)
+        {
+            ApplicationConfiguration conf = Stores.Configure(ui);
+            conf.ResultFolderMode = ApplicationConfiguration.ResultFolderModes.UseSrcFileFolder;
+            conf.SaveCurrentConfiguration();
+            File.WriteAllText(Path.Combine(ui.Folder, "a.txt"), "text");
+            ProgramTests.Run(Exe, "/RegServer");
+        }
+
+        private static void Pick(Form form, string tree, string certificate)
+        {
+            TreeView view = (TreeView)Ui.Find(form, tree);
+            view.SelectedNode = view.Nodes[0].Nodes.Cast<TreeNode>().First(n => n.Text == certificate);
+        }
+
+        private static void Click(Form form, params string[] buttons)
+        {
+            foreach (string button in buttons)
+            {
+                ((Button)Ui.Find(form, button)).PerformClick();
+            }
+        }
+
+        [Fact]
+        public void EncryptEmailMailsTheContainer()
+        {
+            using (Ui ui = new Ui())
+            {
+                Setup(ui);
+                ui.Handler = form =>
+                {
+                    if (form.Text == "Мастер шифрования файлов")
+                    {
+                        Pick(form, "userCertificatesTree", Stores.Alice);
+                        Click(form, "button7", "button15");
+                        Pick(form, "recepientCertificatesTree", Stores.Bob);
+                        Click(form, "button8", "button12", "button17");
+                        return true;
+                    }
+                    Ui.Press(form, form.Text == "Сохранение профиля" ? DialogResult.No : DialogResult.OK);
+                    return true;
+                };
+                Program.Main(new[] { "/MethodName:EncryptEmail", "/FileName:" + ui.Win("a.txt") });
+                Assert.Equal(new[] { "Subject: Отправка: a.txt.enc\nDialog: yes\nAttachment: " + ui.Win("a.txt.enc")
+                    + "\nName: a.txt.enc\n\nОтправка:\r\na.txt.enc\n" }, Mailed(ui));
+                Assert.Equal(new[] { "Мастер шифрования файлов", "Успешное завершение операции", "Сохранение профиля" }, ui.Captions);
+            }
+        }
     }
 }
