@@ -103,25 +103,55 @@ namespace CARMAContextMenuHandler.Tests
             }
         }
 
+        // Drives the operation's wizard, declines to save a profile and accepts the other messages.
+        private static Func<Form, bool> Wizard(string caption, Action<Form> drive)
+        {
+            return form =>
+            {
+                if (form.Text == caption)
+                {
+                    drive(form);
+                }
+                else
+                {
+                    Ui.Press(form, form.Text == "Сохранение профиля" ? DialogResult.No : DialogResult.OK);
+                }
+                return true;
+            };
+        }
+
+        [Fact]
+        public void SignEmailMailsTheDocumentAndItsDetachedSignature()
+        {
+            using (Ui ui = new Ui())
+            {
+                Setup(ui);
+                ui.Handler = Wizard("Мастер создания электронной подписи", form =>
+                {
+                    Pick(form, "userCertificatesTree", Stores.Alice);
+                    Click(form, "button7", "button15", "button17");
+                });
+                Program.Main(new[] { "/MethodName:SignEmail", "/FileName:" + ui.Win("a.txt") });
+                Assert.Equal(new[] { "Subject: Отправка: a.txt; a.txt.sig\nDialog: yes\n"
+                    + "Attachment: " + ui.Win("a.txt") + "\nName: a.txt\n"
+                    + "Attachment: " + ui.Win("a.txt.sig") + "\nName: a.txt.sig\n"
+                    + "\nОтправка:\r\na.txt\r\na.txt.sig\n" }, Mailed(ui));
+            }
+        }
+
         [Fact]
         public void EncryptEmailMailsTheContainer()
         {
             using (Ui ui = new Ui())
             {
                 Setup(ui);
-                ui.Handler = form =>
+                ui.Handler = Wizard("Мастер шифрования файлов", form =>
                 {
-                    if (form.Text == "Мастер шифрования файлов")
-                    {
-                        Pick(form, "userCertificatesTree", Stores.Alice);
-                        Click(form, "button7", "button15");
-                        Pick(form, "recepientCertificatesTree", Stores.Bob);
-                        Click(form, "button8", "button12", "button17");
-                        return true;
-                    }
-                    Ui.Press(form, form.Text == "Сохранение профиля" ? DialogResult.No : DialogResult.OK);
-                    return true;
-                };
+                    Pick(form, "userCertificatesTree", Stores.Alice);
+                    Click(form, "button7", "button15");
+                    Pick(form, "recepientCertificatesTree", Stores.Bob);
+                    Click(form, "button8", "button12", "button17");
+                });
                 Program.Main(new[] { "/MethodName:EncryptEmail", "/FileName:" + ui.Win("a.txt") });
                 Assert.Equal(new[] { "Subject: Отправка: a.txt.enc\nDialog: yes\nAttachment: " + ui.Win("a.txt.enc")
                     + "\nName: a.txt.enc\n\nОтправка:\r\na.txt.enc\n" }, Mailed(ui));
