@@ -19,6 +19,8 @@ namespace CARMAContextMenuHandler
         {
             threadStartDelegate = new ThreadStart(formLoadStarted);
             loadingFormThread = new Thread(threadStartDelegate);
+            // A loading window that is left open does not keep the process alive.
+            loadingFormThread.IsBackground = true;
             // The form is created on the calling thread before the new thread starts, so
             // formLoadStarted never sees a null loadForm.
             loadForm = new LoadingForm();
@@ -29,11 +31,11 @@ namespace CARMAContextMenuHandler
         {
             try
             {
-                // Invoke blocks until the loading form's thread has closed the form; SendMessage
-                // with WM_CLOSE closes nothing under Mono. A form that is still being shown is
-                // waited for, as Invoke needs its handle.
-                while (loadingFormThread.IsAlive && !loadForm.IsHandleCreated) Thread.Sleep(10);
-                loadForm.Invoke(new System.Windows.Forms.MethodInvoker(loadForm.Close));
+                // The form is closed on its own thread through BeginInvoke; SendMessage with
+                // WM_CLOSE closes nothing under Mono. A form that is still being shown is waited
+                // for, as a close before it is shown would be lost.
+                while (loadingFormThread.IsAlive && !loadForm.Visible) Thread.Sleep(10);
+                loadForm.BeginInvoke(new System.Windows.Forms.MethodInvoker(loadForm.Close));
             }
             catch
             {
