@@ -247,10 +247,15 @@ namespace CARMAContextMenuHandler
             // Remote mode is read from a fresh ApplicationConfiguration on every call, so the tree
             // reflects the saved setting rather than a caller's flag.
             FillCertStoresAndCertsTree(strUserCertId, ref treeView, new ApplicationConfiguration().EnableRemoteMode, ref profileList, ref bCertificateWasSelected);
+            // Expanding inside BeginUpdate/EndUpdate redraws the tree instead of scrolling its
+            // window; under Mono that scroll waits for an X event that the loading window's thread
+            // may take first, and the wizard hangs.
+            treeView.BeginUpdate();
             foreach (object node in treeView.Nodes)
             {
                 ((TreeNode)node).Expand();
             }
+            treeView.EndUpdate();
         }
 
         /// <summary>
