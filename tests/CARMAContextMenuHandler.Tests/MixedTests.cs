@@ -112,19 +112,89 @@ namespace CARMAContextMenuHandler.Tests
             return rows;
         }
 
+        /// <summary>
+        /// The content of the container as Bob decrypts it, checked to be an attached signature of
+        /// doc.txt by Alice.
+        /// </summary>
+        private static void AssertSignedByAlice(Ui ui, string container)
+        {
+            string alias;
+            Pkcs12Store bob = Pfx(ui, Stores.Bob, out alias);
+            RecipientInformation recipient = new CmsEnvelopedData(File.ReadAllBytes(container)).GetRecipientInfos().GetRecipients().First(r => r.RecipientID.Match(bob.GetCertificate(alias).Certificate));
+            CmsSignedData signed = new CmsSignedData(recipient.GetContent(bob.GetKey(alias).Key));
+            MemoryStream content = new MemoryStream();
+            signed.SignedContent.Write(content);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(ui.Folder, "doc.txt")), content.ToArray());
+            Pkcs12Store alice = Pfx(ui, Stores.Alice, out alias);
+            Assert.True(signed.GetSignerInfos().GetSigners().Single().Verify(alice.GetCertificate(alias).Certificate));
+        }
+
         [Fact]
-        public void DecryptAndVerifyWithDefaultProfile()
+        public void SignAndEncryptWithDefaultProfiles()
         {
             using (Ui ui = new Ui())
             {
-                Configure(ui, false, false, true);
-                File.WriteAllBytes(Path.Combine(ui.Folder, "doc.txt.sig.enc"), Container(ui, new byte[] { 1, 2, 3 }, Stores.Bob));
+                Configure(ui, true, true, true);
+                List<string> before = Directory.GetDirectories(Path.GetTempPath()).ToList();
+                Program.Main(new[] { "/MethodName:SignAndEncrypt", "/FileName:" + Document(ui) });
+                // Both wizards run silently; the signature profile's detached choice is overruled.
+                Assert.Empty(ui.Captions);
+                AssertSignedByAlice(ui, Path.Combine(ui.Folder, "out", "doc.txt.sig.enc"));
+                Assert.False(TempKept(before, "doc.txt.sig"));
+            }
+        }
+
+        [Fact]
+        public void DecryptAndVerifyTheResult()
+        {
+            using (Ui ui = new Ui())
+            {
+                Configure(ui, true, true, true);
+                Program.Main(new[] { "/MethodName:SignAndEncrypt", "/FileName:" + Document(ui) });
                 List<string> rows = Rows(ui);
                 List<string> before = Directory.GetDirectories(Path.GetTempPath()).ToList();
-                new ContextMenuHandler().DecryptAndVerify(ui.Win("doc.txt.sig.enc"), false);
+                new ContextMenuHandler().DecryptAndVerify(ui.Win("out\\doc.txt.sig.enc"), false);
                 Assert.Equal(new[] { "ЭП|Alice #A1|Действительна" }, rows);
                 Assert.Equal(new[] { "Результат проверки подписи" }, ui.Captions);
                 Assert.False(TempKept(before, "doc.txt.sig"));
+            }
+        }
+
+        [Fact]
+        public void SignWizardWithoutDefaultProfileThenSilentEncryption()
+        {
+            using (Ui ui = new Ui())
+            {
+                Configure(ui, false, true, true);
+                string doc = Document(ui);
+                // A closed wizard ends the run before encryption.
+                Rows(ui);
+                Program.Main(new[] { "/MethodName:SignAndEncrypt", "/FileName:" + doc });
+                Assert.Equal(new[] { "Мастер создания электронной подписи" }, ui.Captions);
+                Assert.False(File.Exists(Path.Combine(ui.Folder, "out", "doc.txt.sig.enc")));
+                bool visible = true;
+                Func<Form, bool> answer = ui.Handler;
+                ui.Handler = form =>
+                {
+                    if (!(form is SignForm))
+                    {
+                        return answer(form);
+                    }
+                    visible = Ui.Find(form, "attachedSignatureCheckBox").Visible;
+                    TreeView tree = (TreeView)Ui.Find(form, "userCertificatesTree");
+                    tree.SelectedNode = tree.Nodes.Cast<TreeNode>().SelectMany(n => n.Nodes.Cast<TreeNode>()).First(n => n.Text == Stores.Alice);
+                    form.BeginInvoke((Action)(() =>
+                    {
+                        foreach (string button in new[] { "button7", "button15", "button17" })
+                        {
+                            ((Button)Ui.Find(form, button)).PerformClick();
+                        }
+                    }));
+                    return true;
+                };
+                Program.Main(new[] { "/MethodName:SignAndEncrypt", "/FileName:" + doc });
+                Assert.False(visible);
+                AssertSignedByAlice(ui, Path.Combine(ui.Folder, "out", "doc.txt.sig.enc"));
             }
         }
 
@@ -139,8 +209,7 @@ namespace CARMAContextMenuHandler.Tests
                 List<string> before = Directory.GetDirectories(Path.GetTempPath()).ToList();
                 new ContextMenuHandler().DecryptAndVerify(ui.Win("doc.txt.sig.enc"), false);
                 // The silent run reports the failure and reopens the wizard, which is closed.
-                Assert.Equal("Ошибка расшифровывания", ui.Captions.First());
-                Assert.Equal(2, ui.Captions.Count);
+                Assert.Equal(new[] { "Ошибка расшифровывания", "Мастер расшифровывания файлов" }, ui.Captions);
                 Assert.Empty(rows);
                 Assert.False(TempKept(before, "doc.txt.sig"));
             }
@@ -170,7 +239,7 @@ namespace CARMAContextMenuHandler.Tests
                         // The file page asks about the extension too; Yes lets the name be typed.
                         ((Button)Ui.Find(form, "button4")).PerformClick();
                         ((Button)Ui.Find(form, "button17")).PerformClick();
-                        Ui.Find(form, "decFileName").Text = "doc.sig";
+                        Ui.Find(form, "decFileName").Text = "doc.p7s";
                         ((Button)Ui.Find(form, "button17")).PerformClick();
                     }));
                     return true;
