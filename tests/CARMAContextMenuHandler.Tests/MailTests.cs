@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -156,6 +157,33 @@ namespace CARMAContextMenuHandler.Tests
                 Assert.Equal(new[] { "Subject: Отправка: a.txt.enc\nDialog: yes\nAttachment: " + ui.Win("a.txt.enc")
                     + "\nName: a.txt.enc\n\nОтправка:\r\na.txt.enc\n" }, Mailed(ui));
                 Assert.Equal(new[] { "Мастер шифрования файлов", "Успешное завершение операции", "Сохранение профиля" }, ui.Captions);
+            }
+        }
+
+        [Fact]
+        public void SignEncryptEmailMailsTheContainer()
+        {
+            using (Ui ui = new Ui())
+            {
+                Setup(ui);
+                // Default profiles: Alice signs, and encrypts for Bob; both wizards run silently.
+                ApplicationConfiguration conf = new ApplicationConfiguration();
+                ProfileConfiguration profile = new ProfileConfiguration(conf.ProfileFolder);
+                profile.strProfileName = "mail";
+                profile.signatureParams.strUserCert = Stores.Alice;
+                profile.encryptionParams.strUserCert = Stores.Alice;
+                profile.encryptionParams.strRecepientCertificatesList = new List<string> { Stores.Bob };
+                for (profile.iProfileType = 0; profile.iProfileType < 2; profile.iProfileType++)
+                {
+                    Assert.True(profile.WriteProfile());
+                }
+                conf.DefaultSignProfile = 1;
+                conf.DefaultEncryptProfile = 2;
+                conf.SaveCurrentConfiguration();
+                Program.Main(new[] { "/MethodName:SignEncryptEmail", "/FileName:" + ui.Win("a.txt") });
+                Assert.Equal(new[] { "Subject: Отправка: a.txt.sig.enc\nDialog: yes\nAttachment: " + ui.Win("a.txt.sig.enc")
+                    + "\nName: a.txt.sig.enc\n\nОтправка:\r\na.txt.sig.enc\n" }, Mailed(ui));
+                Assert.Empty(ui.Captions);
             }
         }
     }
