@@ -563,7 +563,7 @@ namespace CARMAContextMenuHandler
 		/// <summary>
 		/// Returns true when the mask is empty or is the source file's extension. In silent use a
 		/// mismatch just returns false. Interactively, Yes waives the check through Tag and clears
-		/// the name for manual entry, while No closes the form.
+		/// the name for manual entry, while No closes the form and returns false.
 		/// </summary>
 		bool CheckForFileMaskExistanceInFileName (bool bSilent)
 		{
@@ -590,6 +590,7 @@ namespace CARMAContextMenuHandler
 							else
 							{
 								Close ();
+								return false;
 							}
 						}
 						else
@@ -615,6 +616,7 @@ namespace CARMAContextMenuHandler
 						else
 						{
 							Close ();
+							return false;
 						}
 					}
 					else
