@@ -748,12 +748,7 @@ namespace CARMAContextMenuHandler
 
 			SignMasterTreeHandler.ReadProfileFromBase(ref currentProfileConfig, ref profileListComboBox);
 
-			// Filled without redrawing, so expanding the stores does not scroll the tree's window:
-			// under Mono that waits on the X server and hangs while the loading window's thread
-			// runs.
-			userCertificatesTree.BeginUpdate();
 			SignMasterTreeHandler.ApplyCertIdFromProfile(ref currentProfileConfig.signatureParams.strUserCert, ref userCertificatesTree, ref bUserCertificateWasSelected, ref userStoreAddress);
-			userCertificatesTree.EndUpdate();
 
 			attachedSignatureCheckBox.Checked									=	currentProfileConfig.signatureParams.bAttachedSignature || bForceAttached;
 			base64CheckBox.Checked												=	currentProfileConfig.signatureParams.bUseBase64 || bForceBase64;
