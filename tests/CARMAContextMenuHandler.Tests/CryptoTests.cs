@@ -244,7 +244,14 @@ namespace CARMAContextMenuHandler.Tests
                 Assert.False(shown);
 
                 ui.Captions.Clear();
-                // The file page still finds no ".enc": Yes, and the name is typed in.
+                // The file page still finds no ".enc": No closes the wizard and decrypts nothing.
+                Drive(ui, f => { Ui.Find(f, "decFileFolder").Text = ui.Win("out"); Decrypt(f, Stores.Alice); }, DialogResult.No);
+                Program.Main(new[] { "/MethodName:Decrypt", "/FileName:" + ui.Win("doc.bin"), "/IgnoreExtension" });
+                Assert.Contains("Ошибка имени файла зашифрованного контейнера", ui.Captions);
+                Assert.False(File.Exists(ui.Win("out\\doc.bin")));
+
+                ui.Captions.Clear();
+                // Yes, and the name is typed in.
                 Drive(ui, f =>
                 {
                     Ui.Find(f, "decFileFolder").Text = ui.Win("out");
