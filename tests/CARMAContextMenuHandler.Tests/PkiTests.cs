@@ -33,18 +33,6 @@ namespace CARMAContextMenuHandler.Tests
             return true;
         }
 
-        private bool busy;
-
-        /// <summary>
-        /// Runs the action after the handler returns, so that the windows it opens reach the
-        /// handler too.
-        /// </summary>
-        private void Later(Form form, Action action)
-        {
-            busy = true;
-            form.BeginInvoke((MethodInvoker)delegate { action(); busy = false; });
-        }
-
         private static void Click(Form form, string name)
         {
             ((Button)Ui.Find(form, name)).PerformClick();
@@ -152,21 +140,14 @@ namespace CARMAContextMenuHandler.Tests
                     switch (form.Text)
                     {
                         case "Настройка хранилищ сертификатов":
-                            if (busy)
-                            {
-                                return false;
-                            }
                             int now = step++;
-                            Later(form, () =>
+                            switch (now)
                             {
-                                switch (now)
-                                {
-                                    case 0: case 1: Click(form, "addEncryptStoreButton"); break;
-                                    case 2: Select(form, "userStoresTree", "sscu:My"); Click(form, "removeUserStoreButton"); break;
-                                    case 4: Click(form, "addUserStoreButton"); break;
-                                    default: Click(form, "saveButton"); break;
-                                }
-                            });
+                                case 0: case 1: Click(form, "addEncryptStoreButton"); break;
+                                case 2: Select(form, "userStoresTree", "sscu:My"); Click(form, "removeUserStoreButton"); break;
+                                case 4: Click(form, "addUserStoreButton"); break;
+                                default: Click(form, "saveButton"); break;
+                            }
                             return now == 5;
                         case "Добавление хранилища в коллекцию хранилищ":
                             if (step == 5)
@@ -209,15 +190,13 @@ namespace CARMAContextMenuHandler.Tests
                     switch (form.Text)
                     {
                         case "Мастер шифрования файлов":
-                            Later(form, () => { Click(form, "button17"); form.Close(); });
+                            Click(form, "button17");
+                            form.Close();
                             return true;
                         case "Настройка хранилищ сертификатов":
-                            Later(form, () =>
-                            {
-                                Select(form, "userStoresTree", "sscu:Gone");
-                                Click(form, "removeUserStoreButton");
-                                Click(form, "saveButton");
-                            });
+                            Select(form, "userStoresTree", "sscu:Gone");
+                            Click(form, "removeUserStoreButton");
+                            Click(form, "saveButton");
                             return true;
                     }
                     return Answer(form);
@@ -268,7 +247,8 @@ namespace CARMAContextMenuHandler.Tests
                 {
                     if (form.Text == "Добавление хранилища в коллекцию хранилищ")
                     {
-                        Later(form, () => { Click(form, "button1"); Ui.Press(form, DialogResult.Cancel); });
+                        Click(form, "button1");
+                        Ui.Press(form, DialogResult.Cancel);
                         return true;
                     }
                     return Answer(form);
