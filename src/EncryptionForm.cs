@@ -986,6 +986,7 @@ namespace CARMAContextMenuHandler
 			EncryptionMasterTreeHandler.ApplyCertIdFromProfile(ref strIgnoreCertId, ref recepientCertificatesTree, ref bRecepientCertificateWasSelected, ref encryptStoreAddress);
 			// Для списка получателей необходимо внести само действие - копирование всех сертификатов входящих в список получателей из профиля
 			selectedRecepientsCertificatesTree.Nodes.Clear();
+			strNewRecepientCertificatesList.Clear();
 			if(selectedRecepientsCertificatesTree.Nodes.Count == 0)
 			{
 				SetSelectedRecepientCertListFromProfile();		
@@ -1194,12 +1195,11 @@ namespace CARMAContextMenuHandler
 							// keeps the user on the page.
 							string	strIgnoreCertId											=	"";
 							EncryptionMasterTreeHandler.ApplyCertIdFromProfile(ref strIgnoreCertId, ref recepientCertificatesTree, ref bRecepientCertificateWasSelected, ref encryptStoreAddress);
+							selectedRecepientsCertificatesTree.Nodes.Clear();
+							strNewRecepientCertificatesList.Clear();
 							this.SetSelectedRecepientCertListFromProfile();
 
-							if(localDlgResult == DialogResult.Cancel)
-							{
-								return false;
-							}
+							return localDlgResult != DialogResult.Cancel;
 						}
 					}
 				}

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Org.BouncyCastle.Cms;
 using Xunit;
 
 namespace CARMAContextMenuHandler.Tests
@@ -173,6 +174,73 @@ namespace CARMAContextMenuHandler.Tests
                     Assert.StartsWith("MII", File.ReadAllText(ui.Win(file)));
                 }
                 Assert.DoesNotContain("Сохранение профиля", ui.Captions);
+            }
+        }
+
+        /// <summary>
+        /// The serial numbers of a DER container's recipients.
+        /// </summary>
+        static string[] Recipients(string file)
+        {
+            return new CmsEnvelopedData(File.ReadAllBytes(file)).GetRecipientInfos().GetRecipients().Select(r => r.RecipientID.SerialNumber.ToString(16).ToUpper()).OrderBy(s => s).ToArray();
+        }
+
+        [Fact]
+        public void RecipientsAreTheShownOnesAfterAProfileSwitchOrTheProfileQuestion()
+        {
+            using (Ui ui = new Ui())
+            {
+                ApplicationConfiguration conf = Setup(ui);
+                SaveDefault(conf, 1, p =>
+                {
+                    p.encryptionParams.strUserCert = Stores.Alice;
+                    p.encryptionParams.strRecepientCertificatesList = new List<string> { Stores.Bob };
+                    p.encryptionParams.strEncryptedContainerFolder = ui.Win("out");
+                });
+                int profileIndex = conf.DefaultEncryptProfile;
+                conf.DefaultEncryptProfile = new ProfileConfiguration(conf.ProfileFolder).GetLastProfileIndex() + 3;
+                conf.SaveCurrentConfiguration();
+                // A new profile with Carol chosen, then the saved profile, which shows Bob alone.
+                string[] shown = null;
+                Drive(ui, f =>
+                {
+                    Pick(f, "userCertificatesTree", Stores.Alice);
+                    Click(f, "button7", "button15");
+                    Pick(f, "recepientCertificatesTree", Stores.Carol);
+                    Click(f, "button8");
+                    ((ComboBox)Ui.Find(f, "profileListComboBox2")).SelectedIndex = 1;
+                    shown = ((TreeView)Ui.Find(f, "selectedRecepientsCertificatesTree")).Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
+                    Click(f, "button17");
+                });
+                Program.Main(new[] { "/MethodName:Encrypt", "/FileName:" + ui.Win("doc.txt") });
+                Assert.Equal(new[] { Stores.Bob }, shown);
+                Assert.Equal(new[] { "A1", "B2" }, Recipients(ui.Win("out\\doc.txt.enc")));
+
+                // The default profile; Carol added and the question answered No, then Cancel.
+                conf.DefaultEncryptProfile = profileIndex;
+                conf.SaveCurrentConfiguration();
+                foreach (DialogResult answer in new[] { DialogResult.No, DialogResult.Cancel })
+                {
+                    File.Delete(ui.Win("out\\doc.txt.enc"));
+                    int page = -1;
+                    Drive(ui, f =>
+                    {
+                        Click(f, "button16");
+                        Pick(f, "recepientCertificatesTree", Stores.Carol);
+                        Click(f, "button8", "button12");
+                        page = ((TabControl)Ui.Find(f, "EncryptionMaster")).SelectedIndex;
+                        shown = ((TreeView)Ui.Find(f, "selectedRecepientsCertificatesTree")).Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
+                        if (answer == DialogResult.No)
+                        {
+                            Click(f, "button17");
+                        }
+                    }, answer);
+                    Program.Main(new[] { "/MethodName:Encrypt", "/FileName:" + ui.Win("doc.txt") });
+                    Assert.Contains("Изменение идентификатора сертификата пользователя", ui.Captions);
+                    Assert.Equal(new[] { Stores.Bob }, shown);
+                    Assert.Equal((int)(answer == DialogResult.No ? EncryptionMasterPages.RecepientCertListConfirmPage : EncryptionMasterPages.RecepientCertSelectionPage), page);
+                    Assert.Equal(answer == DialogResult.No ? "A1,B2" : "", File.Exists(ui.Win("out\\doc.txt.enc")) ? string.Join(",", Recipients(ui.Win("out\\doc.txt.enc"))) : "");
+                }
             }
         }
 
