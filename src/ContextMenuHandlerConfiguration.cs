@@ -25,6 +25,8 @@ namespace CARMAContextMenuHandler
         public ContextMenuHandlerConfiguration()
         {
             InitializeComponent();
+            // As in the wizards, the loading window closes once this window is up.
+            Load += (sender, e) => LoadFormHandler.StopThread();
 
             userStoreAddressList = new List<string>(CurrentConfiguration.UserStoreAddressList);
             encryptStoreAddressList = new List<string>(CurrentConfiguration.EncryptStoreAddressList);

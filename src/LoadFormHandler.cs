@@ -33,9 +33,11 @@ namespace CARMAContextMenuHandler
             {
                 // The form is closed on its own thread through BeginInvoke; SendMessage with
                 // WM_CLOSE closes nothing under Mono. A form that is still being shown is waited
-                // for, as a close before it is shown would be lost.
+                // for, as a close before it is shown would be lost, and so is the end of the
+                // thread, so that no run ends while the window is being closed.
                 while (loadingFormThread.IsAlive && !loadForm.Visible) Thread.Sleep(10);
                 loadForm.BeginInvoke(new System.Windows.Forms.MethodInvoker(loadForm.Close));
+                loadingFormThread.Join();
             }
             catch
             {

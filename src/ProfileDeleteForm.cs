@@ -15,6 +15,8 @@ namespace CARMAContextMenuHandler
         public ProfileDeleteForm(string strProfileFolder)
         {
             InitializeComponent();
+            // As in the wizards, the loading window closes once this window is up.
+            Load += (sender, e) => LoadFormHandler.StopThread();
             this.strProfileFolder = strProfileFolder;
         }
 

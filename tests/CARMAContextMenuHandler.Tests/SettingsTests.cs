@@ -22,6 +22,14 @@ namespace CARMAContextMenuHandler.Tests
             ((Button)Ui.Find(form, button)).PerformClick();
         }
 
+        /// <summary>
+        /// Whether the loading window is still open, behind the window that a test handles.
+        /// </summary>
+        private static bool Loading()
+        {
+            return Application.OpenForms.OfType<LoadingForm>().Any(form => form.Visible);
+        }
+
         private static object[] Menu()
         {
             object menu = new Scripting.DictionaryClass();
@@ -38,11 +46,13 @@ namespace CARMAContextMenuHandler.Tests
                 File.Delete(ApplicationConfiguration.ConfigurationFilePath);
                 Assert.Equal(new object[] { "NumberOfItems", "КАРМА", "ActiveOnVerbsOnly" }, Menu());
                 int step = 0;
+                bool loading = true;
                 ui.Handler = form =>
                 {
                     switch (form.Text)
                     {
                         case "Настройки приложения":
+                            loading = Loading();
                             ((TextBox)Ui.Find(form, "profileFolderTextBox")).Text = Path.Combine(ui.Folder, "profiles");
                             ((TextBox)Ui.Find(form, "pkiInitStringTextBox")).Text = "STORE_ROOT=\"" + Path.Combine(ui.Folder, "stores") + "\";";
                             Click(form, "storesButton");
@@ -64,6 +74,7 @@ namespace CARMAContextMenuHandler.Tests
                     return false;
                 };
                 Program.Main(new[] { "/RunConfig" });
+                Assert.False(loading);
                 Assert.Equal(new[] { "Настройки приложения", "Настройка хранилищ сертификатов", "Добавление хранилища в коллекцию хранилищ", "Добавление хранилища в коллекцию хранилищ" }, ui.Captions.ToArray());
                 ApplicationConfiguration saved = new ApplicationConfiguration();
                 Assert.Equal(new[] { "sscu:My" }, saved.UserStoreAddressList);
@@ -129,10 +140,12 @@ namespace CARMAContextMenuHandler.Tests
                 string[] answers = { "", "No", "Yes" };
                 int step = 0;
                 string[] listed = null;
+                bool loading = true;
                 ui.Handler = form =>
                 {
                     if (form is ProfileDeleteForm)
                     {
+                        loading = Loading();
                         if (step == answers.Length)
                         {
                             form.Close();
@@ -149,6 +162,7 @@ namespace CARMAContextMenuHandler.Tests
                     return true;
                 };
                 Program.Main(new[] { "/MethodName:DeleteProfile" });
+                Assert.False(loading);
                 Assert.Equal(new[] { "S1", "E1", "E2" }, listed);
                 Assert.Equal(new[] { "Удаление профиля", "Удаление профиля", "Удаление профиля", "Удаление профиля" }, ui.Captions.ToArray());
                 Assert.Equal(new[] { "S1", "E2" }, Names(conf.ProfileFolder));
