@@ -633,7 +633,9 @@ namespace CARMAContextMenuHandler
 			if (DecryptionMaster.SelectedIndex > 0)
 			{
 				// Moving past the certificate page is checked by the tree handler. A rejected
-				// choice sends the user back to page 0 and shows the profile's certificate again.
+				// choice sends the user back to page 0, once the tab control has finished changing
+				// page (Mono raises Selected before it shows the new page), and shows the profile's
+				// certificate again.
 				if (!DecryptionMasterTreeHandler.CertSelectionPageLeft (ref this.bCertificateWasSelected,
 				    ref this.currentProfileConfig,
 				    ref this.bProfileWasChanged,
@@ -642,7 +644,7 @@ namespace CARMAContextMenuHandler
 				    ref this.certificatesTree,
 				    ref this.userStoreAddress))
 				{
-					DecryptionMaster.SelectedIndex = 0;
+					BeginInvoke (new MethodInvoker (() => DecryptionMaster.SelectedIndex = 0));
 					bCertificateWasSelected = false;
 					selectedCertIdTextBox.Text = currentProfileConfig.decryptionParams.strUserCert;
 				}

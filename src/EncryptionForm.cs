@@ -1115,14 +1115,16 @@ namespace CARMAContextMenuHandler
 		{
 			#region Дополнительная проверка при переходах по страницам Мастера
 			// Checks are cumulative: a jump past several pages runs each passed page's check in
-			// order, and a failed check sends the wizard back to that page. Setting SelectedIndex
-			// here raises Selected again for the page returned to.
+			// order, and a failed check sends the wizard back to that page once the tab control has
+			// finished changing page (Mono raises Selected before it shows the new page). The move
+			// back raises Selected again for the page returned to.
 			if(EncryptionMaster.SelectedIndex > (int)EncryptionMasterPages.UserCertSelectionPage)
 			{
 				if(!EncryptionMasterTreeHandler.CertSelectionPageLeft(ref bUserCertificateWasSelected, ref currentProfileConfig, ref bProfileWasChanged, 
 						ref currentProfileConfig.encryptionParams.strUserCert, this.selectedUserCertIdTextBox.Text, ref userCertificatesTree, ref userStoreAddress) )
 				{
-					EncryptionMaster.SelectedIndex													=	(int)EncryptionMasterPages.UserCertSelectionPage;
+					BeginInvoke(new MethodInvoker(() => EncryptionMaster.SelectedIndex	=	(int)EncryptionMasterPages.UserCertSelectionPage));
+					return ;
 				}
 			}
 
@@ -1130,7 +1132,7 @@ namespace CARMAContextMenuHandler
 			{
 				if(!EncryptionContainerFormatSelectionPageLeft())
 				{
-					EncryptionMaster.SelectedIndex													=	(int)EncryptionMasterPages.EncryptContainerFormatSelectionPage;
+					BeginInvoke(new MethodInvoker(() => EncryptionMaster.SelectedIndex	=	(int)EncryptionMasterPages.EncryptContainerFormatSelectionPage));
 					return ;
 				}
 			}
@@ -1139,7 +1141,7 @@ namespace CARMAContextMenuHandler
 			{
 				if(!RecepientCertSelectionPageLeft())
 				{
-					EncryptionMaster.SelectedIndex													=	(int)EncryptionMasterPages.RecepientCertSelectionPage;
+					BeginInvoke(new MethodInvoker(() => EncryptionMaster.SelectedIndex	=	(int)EncryptionMasterPages.RecepientCertSelectionPage));
 					return ;
 				}
 			}

@@ -381,12 +381,14 @@ namespace CARMAContextMenuHandler
 		{
 			#region Дополнительная проверка при переходах по страницам Мастера
 			// Checks are cumulative: a jump past several pages runs each passed page's check in
-			// order, and a failed check sends the wizard back to that page.
+			// order, and a failed check sends the wizard back to that page once the tab control
+			// has finished changing page (Mono raises Selected before it shows the new page).
 			if(SignMaster.SelectedIndex > (int)SignMasterPages.UserCertSelectionPage)
 			{
 				if(!UserCertSelectionPageLeft())
 				{
-					SignMaster.SelectedIndex													=	(int)SignMasterPages.UserCertSelectionPage;
+					BeginInvoke(new MethodInvoker(() => SignMaster.SelectedIndex	=	(int)SignMasterPages.UserCertSelectionPage));
+					return ;
 				}
 			}
 
@@ -394,7 +396,7 @@ namespace CARMAContextMenuHandler
 			{
 				if(!SignatureFormatSelectionPageLeft())
 				{
-					SignMaster.SelectedIndex													=	(int)SignMasterPages.SignatureFormatSelectionPage;
+					BeginInvoke(new MethodInvoker(() => SignMaster.SelectedIndex	=	(int)SignMasterPages.SignatureFormatSelectionPage));
 					return ;
 				}
 			}

@@ -228,7 +228,7 @@ namespace CARMAContextMenuHandler.Tests
                         Click(f, "button16");
                         Pick(f, "recepientCertificatesTree", Stores.Carol);
                         Click(f, "button8", "button12");
-                        page = ((TabControl)Ui.Find(f, "EncryptionMaster")).SelectedIndex;
+                        page = Ui.Shown(f, "EncryptionMaster");
                         shown = ((TreeView)Ui.Find(f, "selectedRecepientsCertificatesTree")).Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
                         if (answer == DialogResult.No)
                         {
@@ -252,14 +252,20 @@ namespace CARMAContextMenuHandler.Tests
                 ApplicationConfiguration conf = Setup(ui);
                 Encrypted(ui, conf, ui.Win("doc.txt.enc"));
                 List<string> listed = null;
+                int page = -1;
                 Drive(ui, f =>
                 {
                     listed = ((TreeView)Ui.Find(f, "certificatesTree")).Nodes.Cast<TreeNode>().Select(n => n.Text).ToList();
+                    // Далее with no certificate chosen is refused first.
+                    Click(f, "button4");
+                    page = Ui.Shown(f, "DecryptionMaster");
                     Ui.Find(f, "decFileFolder").Text = ui.Win("out");
                     Decrypt(f, Stores.Alice);
                 }, DialogResult.No);
                 Program.Main(new[] { "/MethodName:Decrypt", "/FileName:" + ui.Win("doc.txt.enc") });
                 Assert.Equal(new[] { Stores.Alice, Stores.Bob }, listed);
+                Assert.Equal(0, page);
+                Assert.Contains("Ошибка в идентификаторе сертификата пользователя", ui.Captions);
                 Assert.Equal(Text, File.ReadAllText(ui.Win("out\\doc.txt")));
 
                 SaveDefault(conf, 2, p => p.decryptionParams.strUserCert = Stores.Bob);

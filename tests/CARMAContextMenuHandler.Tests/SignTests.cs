@@ -267,7 +267,7 @@ namespace CARMAContextMenuHandler.Tests
                     Drive(ui, form =>
                     {
                         Click(form, "button7");
-                        page = Page(form);
+                        page = Ui.Shown(form, "SignMaster");
                     }, caption => DialogResult.OK);
                     Program.Main(new[] { "/MethodName:" + method, "/FileName:" + ui.Win("doc.txt"), "/FileName2:" + ui.Win("doc.sig") });
                     Assert.Equal(0, page);

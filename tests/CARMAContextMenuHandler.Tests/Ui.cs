@@ -102,6 +102,18 @@ namespace CARMAContextMenuHandler.Tests
             return parent.Controls.Find(name, true).FirstOrDefault();
         }
 
+        /// <summary>
+        /// The page a tab control shows once the queued messages have run: its selected page
+        /// when that page alone is visible, else -1.
+        /// </summary>
+        public static int Shown(Control form, string tabControl)
+        {
+            Application.DoEvents();
+            TabControl tabs = (TabControl)Find(form, tabControl);
+            bool alone = tabs.TabPages.Cast<TabPage>().All(page => page.Visible == (page == tabs.SelectedTab));
+            return alone ? tabs.SelectedIndex : -1;
+        }
+
         public void Dispose()
         {
             timer.Stop();
