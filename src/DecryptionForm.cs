@@ -297,15 +297,28 @@ namespace CARMAContextMenuHandler
 				File.Copy (strFileName,  
 				           decFileFolder.Text.TrimEnd (new char[2] {'\\', '\\'}) + "\\" + decFileName.Text);
 			}
-			catch (System.IO.IOException IOexc)
+			catch (Exception IOexc) when (IOexc is IOException || IOexc is UnauthorizedAccessException)
 			{
 				if (MessageBox.Show ("Произошла ошибка при сохрании расшифрованного файла.\r\nСообщение об ошибке: " + IOexc.Message + ".\r\nЖелаете, чтобы расшифрованный файл был все равно сохранен под данным именем?", "Сохранение расшифрованного файла", MessageBoxButtons.YesNo) == DialogResult.Yes)
 				{
 					// The user agreed to replace the existing file, so it is deleted and the copy
-					// is retried. This second copy has no handler of its own.
-					File.Delete (decFileFolder.Text.TrimEnd (new char[2] {'\\', '\\'}) + "\\" + decFileName.Text);
-					File.Copy (strFileName,  
-			           decFileFolder.Text.TrimEnd (new char[2] {'\\', '\\'}) + "\\" + decFileName.Text);
+					// is retried. A second failure is reported and the fields are unlocked.
+					try
+					{
+						File.Delete (decFileFolder.Text.TrimEnd (new char[2] {'\\', '\\'}) + "\\" + decFileName.Text);
+						File.Copy (strFileName,  
+				           decFileFolder.Text.TrimEnd (new char[2] {'\\', '\\'}) + "\\" + decFileName.Text);
+					}
+					catch (Exception retryExc) when (retryExc is IOException || retryExc is UnauthorizedAccessException)
+					{
+						MessageBox.Show ("Произошла ошибка при сохрании расшифрованного файла.\r\nСообщение об ошибке: " + retryExc.Message + ".", "Сохранение расшифрованного файла");
+						bShowDialogOnError = true;
+						decFileName.ReadOnly = false;
+						decFileFolder.ReadOnly = false;
+						decFileMask.ReadOnly = false;
+						browseResultFolderButton.Enabled = true;
+						return;
+					}
 				}
 				else
 				{
@@ -844,9 +857,12 @@ namespace CARMAContextMenuHandler
 				else
 				{
 					// For an unnamed profile, or one already marked changed, the page values are
-					// copied into it without asking.
+					// copied into it without asking; the folder only where it may be saved.
 					currentProfileConfig.decryptionParams.strEncryptedContainerFileMask = decFileMask.Text;
-					currentProfileConfig.decryptionParams.strDecryptedFilesFolder = decFileFolder.Text; 
+					if (this.bSaveFolderToProfile)
+					{
+						currentProfileConfig.decryptionParams.strDecryptedFilesFolder = decFileFolder.Text; 
+					}
 				} // if
 			} // if
 			return true;

@@ -518,7 +518,10 @@ namespace CARMAContextMenuHandler
 				else
 				{
 					currentProfileConfig.encryptionParams.strEncryptedContainerFileMask					=	encFileMask.Text;
-					currentProfileConfig.encryptionParams.strEncryptedContainerFolder					=	encFileFolder.Text;
+					if(bSaveFolderToProfile)
+					{
+						currentProfileConfig.encryptionParams.strEncryptedContainerFolder				=	encFileFolder.Text;
+					}
 				}
 			}
 
@@ -688,7 +691,7 @@ namespace CARMAContextMenuHandler
 					File.SetAttributes(strResultFileName, File.GetAttributes(strResultFileName) ^ FileAttributes.Temporary);
 				}
 			}
-			catch(IOException exc)
+			catch(Exception exc) when (exc is IOException || exc is UnauthorizedAccessException)
 			{
 				// Interactive runs report the error and stay on the page. Silent runs show nothing
 				// and return true so the wizard reopens; only a failure to delete the temporary
@@ -1225,7 +1228,8 @@ namespace CARMAContextMenuHandler
 				for(int iter = 0; iter < currentProfileConfig.encryptionParams.strRecepientCertificatesList.Count; iter++)
 				{
 					bool			localFound													=	false;
-					for(int firstLevelIter = 0; firstLevelIter < recepientCertificatesTree.Nodes.Count; firstLevelIter++)
+					// The first store holding the id is enough; the search ends there.
+					for(int firstLevelIter = 0; !localFound && firstLevelIter < recepientCertificatesTree.Nodes.Count; firstLevelIter++)
 					{
 						for(int secondLevelIter = 0; secondLevelIter < recepientCertificatesTree.Nodes[firstLevelIter].Nodes.Count; secondLevelIter++)
 						{

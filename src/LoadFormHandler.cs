@@ -21,6 +21,8 @@ namespace CARMAContextMenuHandler
             loadingFormThread = new Thread(threadStartDelegate);
             // A loading window that is left open does not keep the process alive.
             loadingFormThread.IsBackground = true;
+            // The form's thread must be STA; an attribute on the thread method is not enough.
+            loadingFormThread.SetApartmentState(ApartmentState.STA);
             // The form is created on the calling thread before the new thread starts, so
             // formLoadStarted never sees a null loadForm.
             loadForm = new LoadingForm();

@@ -42,9 +42,10 @@ namespace CARMAContextMenuHandler
             // Определяет тип пути к хранилищу (SSCU/SSLM/SSS/REMOTE)
             if (strFullStoreAddress != "")
             {
-                // The location is everything before the first colon; with no colon it stays empty
-                // and the name below is taken from index 1, dropping the first character.
-                if (strFullStoreAddress.IndexOf(":") != -1) strStoreLocation = strFullStoreAddress.Substring(0, strFullStoreAddress.IndexOf(":"));
+                // The location is everything before the first colon; with no colon it is the
+                // current user's "sscu", and address and name start at index 0.
+                int iColon = strFullStoreAddress.IndexOf(":");
+                strStoreLocation = iColon != -1 ? strFullStoreAddress.Substring(0, iColon) : "sscu";
 
                 // The comparison is case-sensitive, so only lower-case "remote" takes the remote
                 // branch.
@@ -54,14 +55,14 @@ namespace CARMAContextMenuHandler
                     {
                         // For "sslm:host\dir\My" this gives location "sslm", address "host\dir"
                         // (between the colon and the last backslash) and name "My".
-                        strStoreAddress = strFullStoreAddress.Substring(strStoreLocation.Length + 1, strFullStoreAddress.LastIndexOf(@"\") - strStoreLocation.Length - 1);
+                        strStoreAddress = strFullStoreAddress.Substring(iColon + 1, strFullStoreAddress.LastIndexOf(@"\") - iColon - 1);
 
                         strStoreName = strFullStoreAddress.Substring(strFullStoreAddress.LastIndexOf(@"\") + 1, strFullStoreAddress.Length - strFullStoreAddress.LastIndexOf(@"\") - 1);
                     }
                     else
                     {
-                        // For "sscu:My" this gives name "My" with an empty address.
-                        strStoreName = strFullStoreAddress.Substring(strStoreLocation.Length + 1, strFullStoreAddress.Length - strStoreLocation.Length - 1);
+                        // For "sscu:My" or "My" this gives name "My" with an empty address.
+                        strStoreName = strFullStoreAddress.Substring(iColon + 1, strFullStoreAddress.Length - iColon - 1);
                     }
                 }
                 else
@@ -471,7 +472,8 @@ namespace CARMAContextMenuHandler
                         if (string.Compare(cert.Tag.ToString(), "VALID", true) != 0)
                         {
                             string strInvalidLabel = "INVALID ";
-                            if (cert.Tag.ToString().Length > strInvalidLabel.Length)
+                            // A certificate marked by an earlier pass already has the reason.
+                            if (cert.Tag.ToString().Length > strInvalidLabel.Length && cert.BackColor != Color.DarkRed)
                             {
                                 cert.ToolTipText += cert.Tag.ToString().Substring(strInvalidLabel.Length);
                             }
@@ -494,8 +496,9 @@ namespace CARMAContextMenuHandler
                 foreach (TreeNode cert in ((TreeNode)CertStore).Nodes)
                 {
                     // A certificate has a private key when it has a child node keyed
-                    // "HasPrivateKey"; that node and the certificate are both shown in bold.
-                    if (cert.Nodes["HasPrivateKey"] != null)
+                    // "HasPrivateKey"; that node and the certificate are both shown in bold, with
+                    // fonts made once, when the certificate is first marked.
+                    if (cert.Nodes["HasPrivateKey"] != null && cert.NodeFont?.Bold != true)
                     {
                         cert.NodeFont = new Font(tree.Font, FontStyle.Bold);
                         cert.Nodes["HasPrivateKey"].NodeFont = new Font(tree.Font, FontStyle.Bold);
@@ -611,10 +614,8 @@ namespace CARMAContextMenuHandler
             // first certificate whose text equals strUserCertId is selected.
             bCertWasSelected = false;
             dstTreeView.Nodes.Clear();
+            // dstList receives the stores that are added to the tree.
             dstList.Clear();
-            // dstList is cleared and then rebound to srcList, so on return the caller's dstList is
-            // the same object as srcList.
-            dstList = srcList;
 
             if (srcList.Count == 0)
             {
@@ -648,6 +649,7 @@ namespace CARMAContextMenuHandler
                 {
                     TreeNode currentStore = new TreeNode(strFullStoreAddress);
                     AddStoreNodeToTree(ref dstTreeView, ref currentStore);
+                    dstList.Add(strFullStoreAddress);
                 }
                 catch (Exception ex)
                 {

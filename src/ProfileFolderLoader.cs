@@ -94,6 +94,7 @@ namespace CARMAContextMenuHandler
                             if (bFolderIsInvalid)
                             {
                                 MessageBox.Show("Путь к папке для сохранения " + strTypeOfData + " содержит недопустимые символы! Пожалуйста, выберите папку для сохранения " + strTypeOfData + " вручную", "Ошибка параметров профиля");
+                                bNeedToSelectFolder = true;
                             }
                             else
                             {

@@ -52,6 +52,8 @@ namespace CARMAContextMenuHandler
             if (!profileConfigToSave.WriteProfile())
             {
                 MessageBox.Show("Не удалось сохранить профиль!", "Ошибка сохранения профиля");
+                // The form stays open for another try, as after a failed configuration save.
+                return;
             }
             //если это новый профиль, корректируем настройки приложения (номера профилей для подписания, шифрования, расшифрования по-умолчанию)
             if (profileConfigToSave.GetLastProfileIndex() > intLastProfileIndex)

@@ -26,8 +26,11 @@ namespace CARMAContextMenuHandler
                 // any failure a message is shown and an empty path is returned.
                 RegistryKey system = Registry.ClassesRoot.CreateSubKey("CARMAContextMenuHandler.ContextMenuHandler\\CLSID", RegistryKeyPermissionCheck.ReadSubTree);
                 string currClsid = Convert.ToString(system.GetValue(""));
+                system.Close();
                 string strPathKeyPath = "CLSID\\" + currClsid + "\\InprocServer32";
-                string strRegKeyValue = Convert.ToString(Registry.ClassesRoot.CreateSubKey(strPathKeyPath, RegistryKeyPermissionCheck.ReadSubTree).GetValue("CodeBase"));
+                RegistryKey pathKey = Registry.ClassesRoot.CreateSubKey(strPathKeyPath, RegistryKeyPermissionCheck.ReadSubTree);
+                string strRegKeyValue = Convert.ToString(pathKey.GetValue("CodeBase"));
+                pathKey.Close();
                 string strRegKeyRemove = "file:\\\\\\";
                 strResult = strRegKeyValue.Substring(strRegKeyRemove.Length);
             }
@@ -564,6 +567,7 @@ namespace CARMAContextMenuHandler
                     MessageBox.Show("Сообщение об ошибке:\r\n" + ex.Message, "Ошибка запуска исполняемого файла EosCryptoSvc.exe");
                     LoadFormHandler.StopThread();
                 }
+                serviceProcess.Dispose();
             }
         }
 
@@ -585,7 +589,7 @@ namespace CARMAContextMenuHandler
                     string clsid = "{42C079D1-AFEB-47a7-817D-F79BAF64FDB9}";
                     RemoveCOMInformation(key, clsid, "CARMAContextMenuHandler.ContextMenuHandler");
 
-                    RegistryKey x64LocalMachineKey = key.OpenSubKey("Wow6432Node");
+                    RegistryKey x64LocalMachineKey = key.OpenSubKey("Wow6432Node", true);
                     if (x64LocalMachineKey != null)
                     {
                         RemoveCOMInformation(x64LocalMachineKey, clsid, "CARMAContextMenuHandler.ContextMenuHandler");

@@ -515,7 +515,10 @@ namespace CARMAContextMenuHandler
 				else
 				{
 					currentProfileConfig.signatureParams.strSignatureFileMask						=	sigFileMask.Text;
-					currentProfileConfig.signatureParams.strSignatureFolder							=	sigFileFolder.Text;
+					if(bSaveFolderToProfile)
+					{
+						currentProfileConfig.signatureParams.strSignatureFolder						=	sigFileFolder.Text;
+					}
 				}
 			}
 

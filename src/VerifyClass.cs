@@ -174,10 +174,11 @@ namespace CARMAContextMenuHandler
                 // The name proposed for saving is the URI taken from the signature.
                 oSaveFileDialog.FileName = strUri;
                 oSaveFileDialog.OverwritePrompt = true;
-                if (oSaveFileDialog.ShowDialog() != DialogResult.OK)
-                    return;
-
+                DialogResult saveDialogResult = oSaveFileDialog.ShowDialog();
                 strSaveAttachedFn = oSaveFileDialog.FileName;
+                oSaveFileDialog.Dispose();
+                if (saveDialogResult != DialogResult.OK)
+                    return;
 
                 ApplicationConfiguration applicationConfiguration = new ApplicationConfiguration();
                 string strResult = EosCrypto.Init(applicationConfiguration.CryptoInitString);

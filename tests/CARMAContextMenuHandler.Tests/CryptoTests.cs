@@ -69,7 +69,8 @@ namespace CARMAContextMenuHandler.Tests
 
         /// <summary>
         /// The encryption wizard with a new profile: Alice's certificate, DER, Bob and Carol as
-        /// recipients, the result folder out\.
+        /// recipients, first the folder \sys, which no one may write to, then the result folder
+        /// out\.
         /// </summary>
         static void NewEncryption(Form f, Ui ui)
         {
@@ -79,6 +80,8 @@ namespace CARMAContextMenuHandler.Tests
             Click(f, "button8");
             Pick(f, "recepientCertificatesTree", Stores.Carol);
             Click(f, "button8", "button12");
+            Ui.Find(f, "encFileFolder").Text = "\\sys";
+            Click(f, "button17");
             Ui.Find(f, "encFileFolder").Text = ui.Win("out");
             Click(f, "button17");
         }
@@ -147,6 +150,7 @@ namespace CARMAContextMenuHandler.Tests
                 Setup(ui);
                 Drive(ui, f => NewEncryption(f, ui), DialogResult.Yes, "enc");
                 Program.Main(new[] { "/MethodName:Encrypt", "/FileName:" + ui.Win("doc.txt") });
+                Assert.Equal(1, ui.Captions.Count(c => c == "Сохранение файла зашифрованного контейнера"));
                 byte[] container = File.ReadAllBytes(ui.Win("out\\doc.txt.enc"));
                 Assert.Equal(0x30, container[0]);
                 Assert.DoesNotContain(Text, File.ReadAllText(ui.Win("out\\doc.txt.enc")));
@@ -292,6 +296,17 @@ namespace CARMAContextMenuHandler.Tests
                 Program.Main(new[] { "/MethodName:Decrypt", "/FileName:" + ui.Win("doc.txt.enc") });
                 Assert.Contains("Ошибка расшифровывания", ui.Captions);
                 Assert.False(File.Exists(ui.Win("out\\doc.txt")));
+
+                // A result folder that is missing: Yes to saving anyway fails again and is told.
+                ui.Captions.Clear();
+                Drive(ui, f =>
+                {
+                    Ui.Find(f, "decFileFolder").Text = ui.Win("gone");
+                    Decrypt(f, Stores.Alice);
+                    Assert.False(f.IsDisposed);
+                });
+                Program.Main(new[] { "/MethodName:Decrypt", "/FileName:" + ui.Win("doc.txt.enc") });
+                Assert.Equal(2, ui.Captions.Count(c => c == "Сохранение расшифрованного файла"));
 
                 // A silent run (as for decrypt-and-verify) with a profile whose certificate is
                 // no recipient.

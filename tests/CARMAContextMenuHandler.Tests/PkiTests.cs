@@ -125,6 +125,15 @@ namespace CARMAContextMenuHandler.Tests
                 }
                 Assert.Contains("Ошибка получения списка сертификатов", ui.Captions);
                 Assert.Empty(CertificateStores.Current);
+
+                // An address without a location is the current user's store of that name.
+                conf.UserStoreAddressList = new System.Collections.Generic.List<string> { "My" };
+                conf.SaveCurrentConfiguration();
+                using (DecryptionForm wizard = new DecryptionForm(ui.Win("a.txt.enc"), "", false))
+                {
+                    wizard.InitializeMaster("", false, 1, false);
+                }
+                Assert.Equal(new[] { Path.Combine(ui.Folder, "stores", "sscu", "My") }, CertificateStores.Current);
             }
         }
 

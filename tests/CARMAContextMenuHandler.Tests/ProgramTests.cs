@@ -200,6 +200,40 @@ namespace CARMAContextMenuHandler.Tests
         }
 
         [Fact]
+        public void ProfileSaveFormStaysOpenWhenTheProfileIsNotWritten()
+        {
+            using (Ui ui = new Ui())
+            {
+                ApplicationConfiguration conf = new ApplicationConfiguration();
+                conf.ProfileFolder = Path.Combine(ui.Folder, "profiles");
+                conf.DefaultDecryptProfile = 4;
+                conf.SaveCurrentConfiguration();
+                // profiles.xml is a folder, so no profile can be written.
+                Directory.CreateDirectory(Path.Combine(conf.ProfileFolder, "profiles.xml"));
+                ProfileConfiguration profile = new ProfileConfiguration(conf.ProfileFolder);
+                profile.iProfileType = 2;
+                ProfileSaveForm form = new ProfileSaveForm();
+                form.AttachProfileParameters(profile);
+                bool saved = false;
+                ui.Handler = f =>
+                {
+                    if (f is ProfileSaveForm)
+                    {
+                        Ui.Find(f, "textBox1").Text = "расшифровка";
+                        ((Button)Ui.Find(f, saved ? "button2" : "button1")).PerformClick();
+                        saved = true;
+                        return false;
+                    }
+                    Ui.Press(f, DialogResult.Yes);
+                    return true;
+                };
+                form.ShowDialog();
+                Assert.Equal(new[] { "Сохранение  профиля", "Ошибка сохранения профиля", "Отмена сохранения профиля" }, ui.Captions);
+                Assert.Equal(4, new ApplicationConfiguration().DefaultDecryptProfile);
+            }
+        }
+
+        [Fact]
         public void ProfileSaveFormShiftsTheNoDefaultNumbers()
         {
             using (Ui ui = new Ui())
