@@ -57,9 +57,9 @@ namespace CARMAContextMenuHandler
         {
             ProfileConfiguration profileConf = new ProfileConfiguration(profileFolderTextBox.Text);
             bool bIsSavedFolder = profileFolderTextBox.Text == CurrentConfiguration.ProfileFolder;
-            FillProfileList(profileConf, defaultSignProfileComboBox, ref signProfileList, 0, bIsSavedFolder ? CurrentConfiguration.DefaultSignProfile : -1);
-            FillProfileList(profileConf, defaultEncryptProfileComboBox, ref encryptProfileList, 1, bIsSavedFolder ? CurrentConfiguration.DefaultEncryptProfile : -1);
-            FillProfileList(profileConf, defaultDecryptProfileComboBox, ref decryptProfileList, 2, bIsSavedFolder ? CurrentConfiguration.DefaultDecryptProfile : -1);
+            FillProfileList(profileConf, defaultSignProfileComboBox, ref signProfileList, (int)ProfileWizardFormFlow.ProfileType.Signature, bIsSavedFolder ? CurrentConfiguration.DefaultSignProfile : -1);
+            FillProfileList(profileConf, defaultEncryptProfileComboBox, ref encryptProfileList, (int)ProfileWizardFormFlow.ProfileType.Encryption, bIsSavedFolder ? CurrentConfiguration.DefaultEncryptProfile : -1);
+            FillProfileList(profileConf, defaultDecryptProfileComboBox, ref decryptProfileList, (int)ProfileWizardFormFlow.ProfileType.Decryption, bIsSavedFolder ? CurrentConfiguration.DefaultDecryptProfile : -1);
         }
 
         private void FillProfileList(ProfileConfiguration profileConf, ComboBox profileComboBox, ref List<ProfileConfiguration.ProfileIndex> profileList, int iProfileType, int iDefaultProfile)

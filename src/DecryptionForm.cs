@@ -98,7 +98,7 @@ namespace CARMAContextMenuHandler
 				}
 				return false;
 			} // try
-			DecryptionMasterTreeHandler = new PKITreeHandler (EosPKI, 2);
+			DecryptionMasterTreeHandler = new PKITreeHandler (EosPKI, (int)PKITreeHandler.SearchExpression.SearchForDecryption);
 			DecryptionMasterTreeHandler.SetCurrentStore(ref userStoreAddress);
 			
 			try 
@@ -116,7 +116,7 @@ namespace CARMAContextMenuHandler
 				return false;
 			} // try
 
-			List<ProfileConfiguration.ProfileIndex> profileList = currentProfileConfig.GetProfileListByType (2);
+			List<ProfileConfiguration.ProfileIndex> profileList = currentProfileConfig.GetProfileListByType ((int)PKITreeHandler.SearchExpression.SearchForDecryption);
 			int selectedIndex = -1;
             for (int i = 0; i < profileList.Count; i++)
 			{
@@ -178,7 +178,7 @@ namespace CARMAContextMenuHandler
 			{
 				certificatesTree.ContextMenu.MenuItems.Add (item1);
 			}
-			if (resultFolderMode == 1)
+			if (resultFolderMode == (int)ApplicationConfiguration.ResultFolderModes.UseSrcFileFolder)
 			{
 				// Mode 1 forces the source file's folder, with its trailing backslash. That folder
 				// is then neither editable nor saved to the profile.
@@ -391,9 +391,9 @@ namespace CARMAContextMenuHandler
 				{
 					if (MessageBox.Show ("Вы желаете сохранить данные параметры расшифровывания в профиле?", "Сохранение профиля", MessageBoxButtons.YesNo) == DialogResult.Yes)
 					{
-						// Uses the same type value 2 that InitializeMaster uses to list profiles,
-						// so the new profile shows up in this wizard.
-						currentProfileConfig.iProfileType = 2;
+						// Uses the same type that InitializeMaster uses to list profiles, so the
+						// new profile shows up in this wizard.
+						currentProfileConfig.iProfileType = (int)PKITreeHandler.SearchExpression.SearchForDecryption;
                         ProfileSaveForm profileSaveForm = new ProfileSaveForm ();
 						profileSaveForm.AttachProfileParameters (currentProfileConfig);
 						profileSaveForm.ShowDialog (this);
@@ -533,7 +533,7 @@ namespace CARMAContextMenuHandler
             bool bDoFolderLoad = true;
             // The profile's folder is loaded only when no result path was given, mode 1 is off and
             // the folder box is still empty.
-            if (strResultFileName != "" || resultFolderMode == 1)
+            if (strResultFileName != "" || resultFolderMode == (int)ApplicationConfiguration.ResultFolderModes.UseSrcFileFolder)
 			{
 				bDoFolderLoad = false;
 			}

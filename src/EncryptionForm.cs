@@ -869,7 +869,7 @@ namespace CARMAContextMenuHandler
 			{
 				// Level 0 is a store, level 1 a certificate; a deeper node stands for its parent
 				// certificate, one level up only.
-				if(currentCertificateTree.SelectedNode.Level == 0)
+				if(currentCertificateTree.SelectedNode.Level == (int)PKITreeHandler.TreeLevels.STORE)
 				{
 					MessageBox.Show("В списке выбрано хранилище сертификатов. Показ полной информации о сертификате невозможен", "Ошибка показа полной информации о сертификате", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 					return ;
@@ -877,7 +877,7 @@ namespace CARMAContextMenuHandler
 
 				TreeNode	clickedNode;
 
-				if(currentCertificateTree.SelectedNode.Level == 1)
+				if(currentCertificateTree.SelectedNode.Level == (int)PKITreeHandler.TreeLevels.CERTIFICATE)
 				{
 					clickedNode = currentCertificateTree.SelectedNode;
 				}

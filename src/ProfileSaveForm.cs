@@ -87,7 +87,7 @@ namespace CARMAContextMenuHandler
             // without closing the form; No closes it and leaves the default unchanged.
             switch (profileConfigToSave.iProfileType)
             {
-                case 0: //профиль для подписания
+                case (int)ProfileWizardFormFlow.ProfileType.Signature: //профиль для подписания
                     if (appSettings.DefaultSignProfile == (profileConfigToSave.GetLastProfileIndex() + 1 + 1)) //если подписание будет проходить по профилю по умолчанию, то уточняем, точно ли этот профиль нужно установить как дефолтный для подписания
                     {
                         DialogResult drSignProfileDefaultConfirm = MessageBox.Show("Установить данный профиль как профиль для подписания по-умолчанию?", "Сохранение профиля", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
@@ -108,7 +108,7 @@ namespace CARMAContextMenuHandler
                         }
                     }
                     break;
-                case 1: //профиль для шифрования
+                case (int)ProfileWizardFormFlow.ProfileType.Encryption: //профиль для шифрования
                     if (appSettings.DefaultEncryptProfile == (profileConfigToSave.GetLastProfileIndex() + 1 + 2)) //если шифрование будет проходить по профилю по умолчанию, то уточняем, точно ли этот профиль нужно установить как дефолтный для шифрования
                     {
                         DialogResult drEncryptProfileDefaultConfirm = MessageBox.Show("Установить данный профиль как профиль для шифрования по-умолчанию?", "Сохранение профиля", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
@@ -129,7 +129,7 @@ namespace CARMAContextMenuHandler
                         }
                     }
                     break;
-                case 2: //профиль для расшифровывания
+                case (int)ProfileWizardFormFlow.ProfileType.Decryption: //профиль для расшифровывания
                     if (appSettings.DefaultDecryptProfile == (profileConfigToSave.GetLastProfileIndex() + 1 + 3)) //если расшифровывание будет проходить по профилю по умолчанию, то уточняем, точно ли этот профиль нужно установить как дефолтный для расшифровывания
                     {
                         DialogResult drDecryptProfileDefaultConfirm = MessageBox.Show("Установить данный профиль как профиль для расшифровывания по-умолчанию?", "Сохранение профиля", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);

@@ -256,7 +256,7 @@ namespace CARMAContextMenuHandler
                 // this run ends at the next step.
                 StartService(conf);
                 // Without a profile folder, only the settings window (first id + 8) may open.
-                if ((conf.ProfileFolder == "") && (intOptCode != lngFirstMethodId + 8))
+                if ((conf.ProfileFolder == "") && (intOptCode != lngFirstMethodId + (int)ContextMenuHandler.Command.Settings))
                 {
                     return;
                 };
@@ -271,19 +271,19 @@ namespace CARMAContextMenuHandler
                 // Ids +10, +11 and +12 are sign, encrypt and sign-and-encrypt followed by mailing
                 // the result. They are remapped to +0, +1 and +4 before dispatch, so these checks
                 // must come first.
-                if (intOptCode == lngFirstMethodId + 10)
+                if (intOptCode == lngFirstMethodId + (int)ContextMenuHandler.Command.SignEmail)
                 {
                     intOptCode = lngFirstMethodId;
                     bCreateFilesAndAttachSigToEmail = true;
                 };
-                if (intOptCode == lngFirstMethodId + 11)
+                if (intOptCode == lngFirstMethodId + (int)ContextMenuHandler.Command.EncryptEmail)
                 {
-                    intOptCode = lngFirstMethodId + 1;
+                    intOptCode = lngFirstMethodId + (int)ContextMenuHandler.Command.Encrypt;
                     bCreateFilesAndAttachSigToEmail = true;
                 };
-                if (intOptCode == lngFirstMethodId + 12)
+                if (intOptCode == lngFirstMethodId + (int)ContextMenuHandler.Command.SignEncryptEmail)
                 {
-                    intOptCode = lngFirstMethodId + 4;
+                    intOptCode = lngFirstMethodId + (int)ContextMenuHandler.Command.SignAndEncrypt;
                     bCreateFilesAndAttachSigToEmail = true;
                 };
                 if (intOptCode == lngFirstMethodId)
@@ -344,7 +344,7 @@ namespace CARMAContextMenuHandler
                     LoadFormHandler.StopThread();
                     return;
                 };
-                if (intOptCode == lngFirstMethodId + 1)
+                if (intOptCode == lngFirstMethodId + (int)ContextMenuHandler.Command.Encrypt)
                 {
                     string strProfileName = "";
                     // The "no default profile" value for encryption is the last profile index + 3.
@@ -386,7 +386,7 @@ namespace CARMAContextMenuHandler
                     LoadFormHandler.StopThread();
                     return;
                 };
-                if (intOptCode == lngFirstMethodId + 2)
+                if (intOptCode == lngFirstMethodId + (int)ContextMenuHandler.Command.Decrypt)
                 {
                     string strProfileName = "";
                     // The "no default profile" value for decryption is the last profile index + 4.
@@ -407,7 +407,7 @@ namespace CARMAContextMenuHandler
                     LoadFormHandler.StopThread();
                     return;
                 };
-                if (intOptCode == lngFirstMethodId + 3)
+                if (intOptCode == lngFirstMethodId + (int)ContextMenuHandler.Command.Verify)
                 {
                     VerifyClass objVerify = new VerifyClass();
                     // The verify path opens no form, and CryptoInitString, PKIInitString and
@@ -416,7 +416,7 @@ namespace CARMAContextMenuHandler
                     LoadFormHandler.StopThread();
                     return;
                 };
-                if (intOptCode == lngFirstMethodId + 4)
+                if (intOptCode == lngFirstMethodId + (int)ContextMenuHandler.Command.SignAndEncrypt)
                 {
                     // Sign-and-encrypt builds its own windows, and an empty or null result means
                     // nothing is mailed.
@@ -437,13 +437,13 @@ namespace CARMAContextMenuHandler
                     LoadFormHandler.StopThread();
                     return;
                 };
-                if (intOptCode == lngFirstMethodId + 5)
+                if (intOptCode == lngFirstMethodId + (int)ContextMenuHandler.Command.DecryptAndVerify)
                 {
                     MixedOperations.DecryptAndVerifyFile(strFileName, throwExceptions, ignoreExtensions);
                     LoadFormHandler.StopThread();
                     return;
                 };
-                if (intOptCode == lngFirstMethodId + 6)
+                if (intOptCode == lngFirstMethodId + (int)ContextMenuHandler.Command.AddSign)
                 {
                     string strProfileName = "";
                     if (conf.DefaultSignProfile != (profileConf.GetLastProfileIndex() + 1 + 1))
@@ -463,7 +463,7 @@ namespace CARMAContextMenuHandler
                     LoadFormHandler.StopThread();
                     return;
                 };
-                if (intOptCode == lngFirstMethodId + 7)
+                if (intOptCode == lngFirstMethodId + (int)ContextMenuHandler.Command.CoSign)
                 {
                     string strProfileName = "";
                     if (conf.DefaultSignProfile != (profileConf.GetLastProfileIndex() + 1 + 1))
@@ -483,13 +483,13 @@ namespace CARMAContextMenuHandler
                     LoadFormHandler.StopThread();
                     return;
                 };
-                if (intOptCode == lngFirstMethodId + 8)
+                if (intOptCode == lngFirstMethodId + (int)ContextMenuHandler.Command.Settings)
                 {
                     Application.Run(new ContextMenuHandlerConfiguration());
                     LoadFormHandler.StopThread();
                     return;
                 };
-                if (intOptCode == lngFirstMethodId + 9)
+                if (intOptCode == lngFirstMethodId + (int)ContextMenuHandler.Command.DeleteProfile)
                 {
                     ProfileDeleteForm profileDeleteForm = new ProfileDeleteForm(conf.ProfileFolder);
                     profileDeleteForm.FillProfileTree();

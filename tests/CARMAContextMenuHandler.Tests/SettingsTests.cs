@@ -181,7 +181,7 @@ namespace CARMAContextMenuHandler.Tests
                 AddProfile(a, "S1", 0);
                 AddProfile(a, "E1", 1);
                 AddProfile(a, "S2", 0);
-                AddProfile(a, "D1", 1 + 1);
+                AddProfile(a, "D1", 2);
                 AddProfile(b, "T1", 0);
                 AddProfile(b, "T2", 0);
                 AddProfile(b, "T3", 0);

@@ -165,7 +165,7 @@ namespace CARMAContextMenuHandler.Tests
                     Click(form, "button15", "button17");
                 }, caption => caption == "Сохранение профиля" ? DialogResult.No : DialogResult.Yes);
                 Program.Main(new[] { "/MethodName:Sign", "/FileName:" + ui.Win("doc2.txt") });
-                Assert.Equal(2, page);
+                Assert.Equal((int)SignMasterPages.FileNameSelectionPage, page);
                 Assert.Equal("Alice", Signers(doc2 + ".sig", doc2));
                 Assert.True(IsBase64(doc2 + ".sig"));
                 Assert.Contains("Изменение типа подписи или формата ее сохранения", ui.Captions);
@@ -270,7 +270,7 @@ namespace CARMAContextMenuHandler.Tests
                         page = Ui.Shown(form, "SignMaster");
                     }, caption => DialogResult.OK);
                     Program.Main(new[] { "/MethodName:" + method, "/FileName:" + ui.Win("doc.txt"), "/FileName2:" + ui.Win("doc.sig") });
-                    Assert.Equal(0, page);
+                    Assert.Equal((int)SignMasterPages.UserCertSelectionPage, page);
                     Assert.Contains("Ошибка в идентификаторе сертификата пользователя", ui.Captions);
                     ui.Captions.Clear();
                 }
