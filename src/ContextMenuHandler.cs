@@ -83,101 +83,101 @@ namespace CARMAContextMenuHandler
             int iProfileIndex = profileConfiguration.GetLastProfileIndex()+1;
 
             
-            Object _Object, _Object2;
+            Object key, item;
             //составляем подменю
             Dictionary dictSubmenu = new DictionaryClass();
             // NumberOfItems is set separately for each mode and must be kept in step with the
             // entries added for that mode below.
-            _Object = "NumberOfItems"; _Object2 = 10;
+            key = "NumberOfItems"; item = 10;
             if(appConfig.EnableRemoteMode || bUnconfigured) //при использовании удалённого режима, а также при неконфигурации работы приложения выводим только "объём" подменю
             {
-                _Object2 = 2;
+                item = 2;
             }
 
-            dictSubmenu.Add(ref _Object, ref _Object2);
+            dictSubmenu.Add(ref key, ref item);
 
             if (!appConfig.EnableRemoteMode && !bUnconfigured)
             {
-                _Object = "Добавить ЭП к существующей"; _Object2 = Command.AddSign + iProfileIndex;
-                dictSubmenu.Add(ref _Object, ref _Object2);
-                _Object = "Заверить выбранную ЭП"; _Object2 = Command.CoSign + iProfileIndex;
-                dictSubmenu.Add(ref _Object, ref _Object2);
-                _Object = "Flag1"; _Object2 = "MF_SEPARATOR";
-                dictSubmenu.Add(ref _Object, ref _Object2);
+                key = "Добавить ЭП к существующей"; item = Command.AddSign + iProfileIndex;
+                dictSubmenu.Add(ref key, ref item);
+                key = "Заверить выбранную ЭП"; item = Command.CoSign + iProfileIndex;
+                dictSubmenu.Add(ref key, ref item);
+                key = "Flag1"; item = "MF_SEPARATOR";
+                dictSubmenu.Add(ref key, ref item);
             }
 
             if (!appConfig.EnableRemoteMode && !bUnconfigured) //формирование объединенных операций - доступны только в стандартном режиме
             {
-                _Object = "Подписать и зашифровать файл"; _Object2 = Command.SignAndEncrypt + iProfileIndex;
-                dictSubmenu.Add(ref _Object, ref _Object2);
+                key = "Подписать и зашифровать файл"; item = Command.SignAndEncrypt + iProfileIndex;
+                dictSubmenu.Add(ref key, ref item);
 
-                _Object = "Подписать и зашифровать файл и отправить по e-mail"; _Object2 = Command.SignEncryptEmail + iProfileIndex;
-                dictSubmenu.Add(ref _Object, ref _Object2);
+                key = "Подписать и зашифровать файл и отправить по e-mail"; item = Command.SignEncryptEmail + iProfileIndex;
+                dictSubmenu.Add(ref key, ref item);
 
-                _Object = "Расшифровать и проверить подпись"; _Object2 = Command.DecryptAndVerify + iProfileIndex;
-                dictSubmenu.Add(ref _Object, ref _Object2);
+                key = "Расшифровать и проверить подпись"; item = Command.DecryptAndVerify + iProfileIndex;
+                dictSubmenu.Add(ref key, ref item);
 
-                _Object = "Flag2"; _Object2 = "MF_SEPARATOR";
-                dictSubmenu.Add(ref _Object, ref _Object2);
+                key = "Flag2"; item = "MF_SEPARATOR";
+                dictSubmenu.Add(ref key, ref item);
             }
 
-            _Object = "Настройки приложения"; _Object2 = Command.Settings + iProfileIndex; ;
-            dictSubmenu.Add(ref _Object, ref _Object2);
+            key = "Настройки приложения"; item = Command.Settings + iProfileIndex;
+            dictSubmenu.Add(ref key, ref item);
 
-            _Object = "Удалить профиль"; _Object2 = Command.DeleteProfile + iProfileIndex;
-            dictSubmenu.Add(ref _Object, ref _Object2);
+            key = "Удалить профиль"; item = Command.DeleteProfile + iProfileIndex;
+            dictSubmenu.Add(ref key, ref item);
 
 
             //определяем опции для элементов меню верхнего уровня
-            _Object = "NumberOfItems"; _Object2 = 11;
+            key = "NumberOfItems"; item = 11;
 
             if (appConfig.EnableRemoteMode) //при использовании удалённого режима выводим только "объём" меню
             {
-                _Object2 = 4;
+                item = 4;
             }
 
             // This runs after the remote check, so an unconfigured application gets 3 even in
             // remote mode.
             if (bUnconfigured) //при выбранной неконфигурации работы приложения выводим только "объём" меню
             {
-                _Object2 = 3;
+                item = 3;
             }
 
-            ((Dictionary)menuStructureDictionary).Add(ref _Object, ref _Object2);
+            ((Dictionary)menuStructureDictionary).Add(ref key, ref item);
 
             if (!appConfig.EnableRemoteMode && !bUnconfigured)
             {
-                _Object = "Подписать файл"; _Object2 = Command.Sign + iProfileIndex;
-                ((Dictionary)menuStructureDictionary).Add(ref _Object, ref _Object2);
-                _Object = "Подписать файл и отправить по e-mail"; _Object2 = Command.SignEmail + iProfileIndex;
-                ((Dictionary)menuStructureDictionary).Add(ref _Object, ref _Object2);
-                _Object = "Зашифровать файл"; _Object2 = Command.Encrypt + iProfileIndex;
-                ((Dictionary)menuStructureDictionary).Add(ref _Object, ref _Object2);
-                _Object = "Зашифровать файл и отправить по e-mail"; _Object2 = Command.EncryptEmail + iProfileIndex;
-                ((Dictionary)menuStructureDictionary).Add(ref _Object, ref _Object2);
-                _Object = "Flag5"; _Object2 = "MF_SEPARATOR";
-                ((Dictionary)menuStructureDictionary).Add(ref _Object, ref _Object2);
+                key = "Подписать файл"; item = Command.Sign + iProfileIndex;
+                ((Dictionary)menuStructureDictionary).Add(ref key, ref item);
+                key = "Подписать файл и отправить по e-mail"; item = Command.SignEmail + iProfileIndex;
+                ((Dictionary)menuStructureDictionary).Add(ref key, ref item);
+                key = "Зашифровать файл"; item = Command.Encrypt + iProfileIndex;
+                ((Dictionary)menuStructureDictionary).Add(ref key, ref item);
+                key = "Зашифровать файл и отправить по e-mail"; item = Command.EncryptEmail + iProfileIndex;
+                ((Dictionary)menuStructureDictionary).Add(ref key, ref item);
+                key = "Flag5"; item = "MF_SEPARATOR";
+                ((Dictionary)menuStructureDictionary).Add(ref key, ref item);
             }
             // Verify stays available in remote mode; Decrypt does not.
             if (!bUnconfigured)
             {
-                _Object = "Проверить подпись"; _Object2 = Command.Verify + iProfileIndex;
-                ((Dictionary)menuStructureDictionary).Add(ref _Object, ref _Object2);
+                key = "Проверить подпись"; item = Command.Verify + iProfileIndex;
+                ((Dictionary)menuStructureDictionary).Add(ref key, ref item);
                 if (!appConfig.EnableRemoteMode)
                 {
-                    _Object = "Расшифровать файл"; _Object2 = Command.Decrypt + iProfileIndex;
-                    ((Dictionary)menuStructureDictionary).Add(ref _Object, ref _Object2);
+                    key = "Расшифровать файл"; item = Command.Decrypt + iProfileIndex;
+                    ((Dictionary)menuStructureDictionary).Add(ref key, ref item);
                 }
-                _Object = "Flag4"; _Object2 = "MF_SEPARATOR";
-                ((Dictionary)menuStructureDictionary).Add(ref _Object, ref _Object2);
+                key = "Flag4"; item = "MF_SEPARATOR";
+                ((Dictionary)menuStructureDictionary).Add(ref key, ref item);
             }
 
             // The submenu is added after the top-level items, so it follows them in the
             // dictionary's insertion order.
-            _Object = "КАРМА"; _Object2 = dictSubmenu;
-            ((Dictionary)menuStructureDictionary).Add(ref _Object, ref _Object2);
-            _Object = "ActiveOnVerbsOnly"; _Object2 = true;
-            ((Dictionary)menuStructureDictionary).Add(ref _Object, ref _Object2);
+            key = "КАРМА"; item = dictSubmenu;
+            ((Dictionary)menuStructureDictionary).Add(ref key, ref item);
+            key = "ActiveOnVerbsOnly"; item = true;
+            ((Dictionary)menuStructureDictionary).Add(ref key, ref item);
         }
 
         /// <summary>

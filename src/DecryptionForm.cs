@@ -497,7 +497,7 @@ namespace CARMAContextMenuHandler
 
 			DecryptionMasterTreeHandler.ReadProfileFromBase (ref currentProfileConfig,
 				ref profileListComboBox);
-			bool bSilentModeReturn = FillCertificatesTreeFromRecepientsList ();
+			bool bRecipientsListed = FillCertificatesTreeFromRecepientsList ();
 			decFileMask.Text = currentProfileConfig.decryptionParams.strEncryptedContainerFileMask;
 			// A mask without a dot is corrected with a leading dot and written back to the profile
 			// file.
@@ -553,7 +553,7 @@ namespace CARMAContextMenuHandler
 
 			// If filling the certificate tree fails in silent mode, the wizard becomes
 			// interactive.
-			if (!bSilentModeReturn && bSilentMode)
+			if (!bRecipientsListed && bSilentMode)
 			{
 				bSilentMode = false;
 				ShowDialog ();
@@ -792,7 +792,7 @@ namespace CARMAContextMenuHandler
 			// Characters rejected in a file name. The list is deduplicated before use, and the
 			// same characters are listed in the message.
 			string illegalChars = @"*?<>/|:\""";
-			string eligleChars = "";
+			string filteredChars = "";
 			List<char> filteredCharList = new List <char>();
 			foreach (char ch in illegalChars)
 			{
@@ -803,11 +803,11 @@ namespace CARMAContextMenuHandler
 			} // foreach
 			foreach (char ch in filteredCharList)
 			{
-				eligleChars += ch.ToString ();				
+				filteredChars += ch.ToString ();				
 			} // foreach
 			if (decFileName.Text.IndexOfAny (filteredCharList.ToArray ()) != -1)
 			{
-				MessageBox.Show (string.Format("Имя файла не может содержать следующие символы: {0}.\r\nПожалуйста, введите корректное имя файла", eligleChars), "Ошибка ввода имени файла", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show (string.Format("Имя файла не может содержать следующие символы: {0}.\r\nПожалуйста, введите корректное имя файла", filteredChars), "Ошибка ввода имени файла", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return false;
 			} // if
 

@@ -1315,11 +1315,11 @@ namespace CARMAContextMenuHandler
 			foreach(TreeNode cert in selectedRecepientsCertificatesTree.Nodes)
 			{
 				bool									localIsFound		=	false;
-				foreach(object store in recepientCertificatesTree.Nodes)
+				foreach(TreeNode store in recepientCertificatesTree.Nodes)
 				{
-					foreach(TreeNode cert2 in ((TreeNode)store).Nodes)
+					foreach(TreeNode storeCert in store.Nodes)
 					{
-						if(cert.Text == cert2.Text)
+						if(cert.Text == storeCert.Text)
 						{
 							localIsFound				=	true;
 							break ;

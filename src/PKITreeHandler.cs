@@ -726,12 +726,12 @@ namespace CARMAContextMenuHandler
         {
             try
             {
-                AddStoreToCollectionForm f1 = new AddStoreToCollectionForm();
+                AddStoreToCollectionForm addStoreForm = new AddStoreToCollectionForm();
                 // bIsDemoMode is passed by ref, so the dialog can change the handler's demo flag.
-                f1.InitializeForm(ref bIsDemoMode, new ApplicationConfiguration().EnableRemoteMode, strPKIInitString);
-                if (f1.ShowDialog(owner) == DialogResult.OK)
+                addStoreForm.InitializeForm(ref bIsDemoMode, new ApplicationConfiguration().EnableRemoteMode, strPKIInitString);
+                if (addStoreForm.ShowDialog(owner) == DialogResult.OK)
                 {
-                    TreeNode addedStore = new TreeNode(f1.strStoreAddress);
+                    TreeNode addedStore = new TreeNode(addStoreForm.strStoreAddress);
                     // A duplicate address throws here and is shown by the catch below; the tree
                     // stays unchanged.
                     AddStoreNodeToTree(ref treeView, ref addedStore, ref bStoreAddressWasSelected);
@@ -768,7 +768,7 @@ namespace CARMAContextMenuHandler
         private bool IsListEqual(ref List<string> list1, ref List<string> list2)
         {
             // Проверяем равенство непротиворечивых списков
-            bool bChanged = true;
+            bool bEqual = true;
             if (list1.Count != list2.Count)
             {
                 return false;
@@ -778,11 +778,11 @@ namespace CARMAContextMenuHandler
             {
                 if (!(list2.Contains(StoreItem)))
                 {
-                    bChanged = false;
+                    bEqual = false;
                     break;
                 }
             }
-            return bChanged;
+            return bEqual;
         }
 
 

@@ -171,16 +171,16 @@ namespace CARMAContextMenuHandler
 
         private static void AddDictValue(Dictionary dest, string key, Dictionary value)
         {
-            Object _Object = key;
-            Object _Object2 = value;
-            dest.Add(ref _Object, ref _Object2);
+            Object keyObject = key;
+            Object itemObject = value;
+            dest.Add(ref keyObject, ref itemObject);
         }
 
         private static void AddDictValue(Dictionary dest, string key, string value)
         {
-            Object _Object = key;
-            Object _Object2 = value;
-            dest.Add(ref _Object, ref _Object2);
+            Object keyObject = key;
+            Object itemObject = value;
+            dest.Add(ref keyObject, ref itemObject);
         }
     }
 }

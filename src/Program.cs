@@ -24,9 +24,9 @@ namespace CARMAContextMenuHandler
             {
                 // The ProgId's CLSID default value leads to the registered InprocServer32 key. On
                 // any failure a message is shown and an empty path is returned.
-                RegistryKey system = Registry.ClassesRoot.CreateSubKey("CARMAContextMenuHandler.ContextMenuHandler\\CLSID", RegistryKeyPermissionCheck.ReadSubTree);
-                string currClsid = Convert.ToString(system.GetValue(""));
-                system.Close();
+                RegistryKey clsidKey = Registry.ClassesRoot.CreateSubKey("CARMAContextMenuHandler.ContextMenuHandler\\CLSID", RegistryKeyPermissionCheck.ReadSubTree);
+                string currClsid = Convert.ToString(clsidKey.GetValue(""));
+                clsidKey.Close();
                 string strPathKeyPath = "CLSID\\" + currClsid + "\\InprocServer32";
                 RegistryKey pathKey = Registry.ClassesRoot.CreateSubKey(strPathKeyPath, RegistryKeyPermissionCheck.ReadSubTree);
                 string strRegKeyValue = Convert.ToString(pathKey.GetValue("CodeBase"));
@@ -589,17 +589,17 @@ namespace CARMAContextMenuHandler
                     string clsid = "{42C079D1-AFEB-47a7-817D-F79BAF64FDB9}";
                     RemoveCOMInformation(key, clsid, "CARMAContextMenuHandler.ContextMenuHandler");
 
-                    RegistryKey x64LocalMachineKey = key.OpenSubKey("Wow6432Node", true);
-                    if (x64LocalMachineKey != null)
+                    RegistryKey wow6432NodeKey = key.OpenSubKey("Wow6432Node", true);
+                    if (wow6432NodeKey != null)
                     {
-                        RemoveCOMInformation(x64LocalMachineKey, clsid, "CARMAContextMenuHandler.ContextMenuHandler");
+                        RemoveCOMInformation(wow6432NodeKey, clsid, "CARMAContextMenuHandler.ContextMenuHandler");
                     }
 
                     clsid = "{C16D3D53-BA37-4e2d-9DA2-55A9DEC71749}";
                     RemoveCOMInformation(key, clsid, "CARMAContextMenuHandler.ProfileMetadata");
-                    if (x64LocalMachineKey != null)
+                    if (wow6432NodeKey != null)
                     {
-                        RemoveCOMInformation(x64LocalMachineKey, clsid, "CARMAContextMenuHandler.ProfileMetadata");
+                        RemoveCOMInformation(wow6432NodeKey, clsid, "CARMAContextMenuHandler.ProfileMetadata");
                     }
                 }
             }
@@ -726,11 +726,11 @@ namespace CARMAContextMenuHandler
                 }
                 SetCOMInformation(assemblyName, CLSID, ImpCateg, ProgId, publicKeyToken, version, runTimeVersion, fileName, key);
 
-                using (RegistryKey x64LocalMachineKey = key.OpenSubKey("Wow6432Node", true))
+                using (RegistryKey wow6432NodeKey = key.OpenSubKey("Wow6432Node", true))
                 {
-                    if (x64LocalMachineKey != null)
+                    if (wow6432NodeKey != null)
                     {
-                        using (RegistryKey progKey = x64LocalMachineKey.CreateSubKey(ProgId))
+                        using (RegistryKey progKey = wow6432NodeKey.CreateSubKey(ProgId))
                         {
                             progKey.SetValue(string.Empty, ProgId);
 
@@ -739,7 +739,7 @@ namespace CARMAContextMenuHandler
                                 clsKey.SetValue(string.Empty, string.Format("{{{0}}}", CLSID));
                             }
                         }
-                        SetCOMInformation(assemblyName, CLSID, ImpCateg, ProgId, publicKeyToken, version, runTimeVersion, fileName, x64LocalMachineKey);
+                        SetCOMInformation(assemblyName, CLSID, ImpCateg, ProgId, publicKeyToken, version, runTimeVersion, fileName, wow6432NodeKey);
                     }
                 }
             }
@@ -753,11 +753,10 @@ namespace CARMAContextMenuHandler
                 {
                     guidKey.SetValue(string.Empty, ProgId);
 
-                    string fileName3 = fileName;
                     // Using the file name to get the full path of executing assembly.
                     string startUpPath = System.IO.Path.GetDirectoryName(Application.ExecutablePath);
                     // Getting the value of AssemblyCodeBase value for InProcServer32 registry.
-                    String assemblyName3 = System.IO.Path.Combine(startUpPath, fileName3);
+                    String assemblyPath = System.IO.Path.Combine(startUpPath, fileName);
 
                     using (RegistryKey inProcServerKey = CreateSubKey(guidKey, "InprocServer32"))
                     {
@@ -766,7 +765,7 @@ namespace CARMAContextMenuHandler
                         inProcServerKey.SetValue(string.Empty, "mscoree.dll");
                         inProcServerKey.SetValue("ThreadingModel", "Both");
                         inProcServerKey.SetValue("Class", ProgId);
-                        inProcServerKey.SetValue("CodeBase", "file:///" + assemblyName3);
+                        inProcServerKey.SetValue("CodeBase", "file:///" + assemblyPath);
                         inProcServerKey.SetValue("Assembly", string.Format("{0}, Version={1}, Culture=neutral, PublicKeyToken={2}", assemblyName, version, publicKeyToken));
                         inProcServerKey.SetValue("RuntimeVersion", string.Format("{0}", runTimeVersion));
                         // The same values are repeated under a subkey named by the assembly
@@ -774,7 +773,7 @@ namespace CARMAContextMenuHandler
                         using (RegistryKey inProcServerKeyVersion = CreateSubKey(inProcServerKey, version))
                         {
                             inProcServerKeyVersion.SetValue("Class", ProgId);
-                            inProcServerKeyVersion.SetValue("CodeBase", "file:///" + assemblyName3);
+                            inProcServerKeyVersion.SetValue("CodeBase", "file:///" + assemblyPath);
                             inProcServerKeyVersion.SetValue("Assembly", string.Format("{0}, Version={1}, Culture=neutral, PublicKeyToken={2}", assemblyName, version, publicKeyToken));
                             inProcServerKeyVersion.SetValue("RuntimeVersion", string.Format("{0}", runTimeVersion));
                         }
@@ -786,9 +785,9 @@ namespace CARMAContextMenuHandler
                     }
 
                     // The category key only needs to exist, so no value is written into it.
-                    using (RegistryKey progIdKey = CreateSubKey(guidKey, "Implemented Categories"))
+                    using (RegistryKey categoriesKey = CreateSubKey(guidKey, "Implemented Categories"))
                     {
-                        using (RegistryKey implCateg = CreateSubKey(progIdKey, string.Format("{{{0}}}", ImpCateg)))
+                        using (RegistryKey implCateg = CreateSubKey(categoriesKey, string.Format("{{{0}}}", ImpCateg)))
                         {
                             implCateg.Close();
                         }

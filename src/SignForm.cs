@@ -109,7 +109,7 @@ namespace CARMAContextMenuHandler
 		/// replace them later. bHideBlockAttachedCheckbox hides the attached-signature choice.
 		/// bThrowOuterExceptions rethrows only an EosCrypto init failure.
 		/// </summary>
-		public SignForm(string strFileName, string strFileName2, bool bHideBlockAttachedCheckbox, bool bThrowOuterExceptions)
+		public SignForm(string strFileName, string strResultFileName, bool bHideBlockAttachedCheckbox, bool bThrowOuterExceptions)
 		{
 			ApplicationConfiguration	LocalAppConfiguration	=	new ApplicationConfiguration();
 
@@ -117,7 +117,7 @@ namespace CARMAContextMenuHandler
 
 			this.strFileName						=	strFileName;
 			this.userStoreAddress					=	LocalAppConfiguration.UserStoreAddressList;
-			this.strResultFileName					=	strFileName2;
+			this.strResultFileName					=	strResultFileName;
 			this.bThrowOuterExceptions				=	bThrowOuterExceptions;
 			attachedSignatureCheckBox.Visible		=	!bHideBlockAttachedCheckbox;
 		}

@@ -21,7 +21,7 @@ namespace EOSPKILib
         private const int E_NOTFOUND = unchecked((int)0x80070002);
         private const int E_NOTINITIALIZED = unchecked((int)0x800401F0);
         private const int E_NOTIMPL = unchecked((int)0x80004001);
-        private const int E_CERTNOTFOUND = unchecked((int)0x80092004);
+        private const int CRYPT_E_NOT_FOUND = unchecked((int)0x80092004);
 
         /// <summary>
         /// Takes an init string of KEY="value"; pairs; STORE_ROOT must name an existing folder.
@@ -142,7 +142,7 @@ namespace EOSPKILib
             StoredCertificate certificate = CertificateStores.Find(certId);
             if (certificate == null)
             {
-                throw new COMException("NEED certificate " + certId + ": not in the current stores", E_CERTNOTFOUND);
+                throw new COMException("NEED certificate " + certId + ": not in the current stores", CRYPT_E_NOT_FOUND);
             }
             return certificate;
         }
