@@ -74,10 +74,6 @@ namespace CARMAContextMenuHandler
 
 
             ProfileConfiguration profileConfiguration = new ProfileConfiguration(appConfig.ProfileFolder);
-            if (profileConfiguration==null)
-            {
-                profileConfiguration = new ProfileConfiguration(appConfig.ProfileFolder);
-            }
             // The base is recomputed on each call, so every command id shifts whenever a profile
             // is added or deleted.
             int iProfileIndex = profileConfiguration.GetLastProfileIndex()+1;

@@ -1489,7 +1489,7 @@ namespace CARMAContextMenuHandler
 						base64CheckBox.Checked											=	currentProfileConfig.encryptionParams.bUseBase64;
 						if(localDlgResult == DialogResult.Cancel)
 						{
-							return false; ;
+							return false;
 						}
 					}
 				}

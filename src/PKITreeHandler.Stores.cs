@@ -72,10 +72,10 @@ namespace CARMAContextMenuHandler
                 return;
             }
             Dictionary certificates = EosPKI.GetCertList();
-            foreach (object certId in certificates.Keys())
+            foreach (string certId in certificates.Keys())
             {
                 Dictionary certificate = (Dictionary)certificates[certId];
-                TreeNode certNode = nodes.Add((string)certId);
+                TreeNode certNode = nodes.Add(certId);
                 certNode.Tag = certificate["Status"];
                 certNode.Nodes.Add("Субъект: " + certificate["Subject"]);
                 certNode.Nodes.Add("Издатель: " + certificate["Issuer"]);

@@ -252,9 +252,9 @@ namespace CARMAContextMenuHandler
             // window; under Mono that scroll waits for an X event that the loading window's thread
             // may take first, and the wizard hangs.
             treeView.BeginUpdate();
-            foreach (object node in treeView.Nodes)
+            foreach (TreeNode node in treeView.Nodes)
             {
-                ((TreeNode)node).Expand();
+                node.Expand();
             }
             treeView.EndUpdate();
         }
@@ -431,9 +431,9 @@ namespace CARMAContextMenuHandler
             bCertStoreWasSelected = false;
 
             // проверяем, что хранилище с тем же именем не было загружено ранее
-            foreach (object CertStore in tree.Nodes)
+            foreach (TreeNode certStore in tree.Nodes)
             {
-                if (((TreeNode)CertStore).Text == node.Text)
+                if (certStore.Text == node.Text)
                 {
                     // Store nodes are compared by their text, which is the full store address, so
                     // the same address cannot appear twice.
@@ -459,9 +459,9 @@ namespace CARMAContextMenuHandler
 
         private void MarkInvalidCerts(ref TreeView tree)
         {
-            foreach (object CertStore in tree.Nodes)
+            foreach (TreeNode certStore in tree.Nodes)
             {
-                foreach (TreeNode cert in ((TreeNode)CertStore).Nodes)
+                foreach (TreeNode cert in certStore.Nodes)
                 {
                     // Если указан некорректный сертификат
                     if (cert.Tag != null)
@@ -491,9 +491,9 @@ namespace CARMAContextMenuHandler
         /// <param name="tree"></param>
         private void MarkCertsWithPrivateKeys(ref TreeView tree)
         {
-            foreach (object CertStore in tree.Nodes)
+            foreach (TreeNode certStore in tree.Nodes)
             {
-                foreach (TreeNode cert in ((TreeNode)CertStore).Nodes)
+                foreach (TreeNode cert in certStore.Nodes)
                 {
                     // A certificate has a private key when it has a child node keyed
                     // "HasPrivateKey"; that node and the certificate are both shown in bold, with
@@ -683,9 +683,9 @@ namespace CARMAContextMenuHandler
         public bool SelectCertificateInTree(ref TreeView treeView, string strUserCertId)
         {
             bool bCertAddressFound = false;
-            foreach (object storePath in treeView.Nodes)
+            foreach (TreeNode storePath in treeView.Nodes)
             {
-                foreach (TreeNode cert in ((TreeNode)storePath).Nodes)
+                foreach (TreeNode cert in storePath.Nodes)
                 {
                     // Matching uses the node text exactly, which is case-sensitive.
                     if (cert.Text == strUserCertId)

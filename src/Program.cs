@@ -74,7 +74,7 @@ namespace CARMAContextMenuHandler
             {
                 return Convert.ToUInt32(OperationType.Settings);
             }
-            return lngResult + Convert.ToUInt32(operationType); ;
+            return lngResult + Convert.ToUInt32(operationType);
         }
         /// <summary>
         /// Главная точка входа для приложения.
@@ -206,15 +206,15 @@ namespace CARMAContextMenuHandler
                 {
                     char[] charsToTrim = { '-', '\"', '\'', ',', ';', ':', '*', '/', ' ', '\\' };
                     string processedArg = arg.TrimStart(charsToTrim);
-                    if (processedArg.ToLower().IndexOf(("FileName:").ToLower()) != -1)
+                    if (processedArg.ToLower().IndexOf("FileName:".ToLower()) != -1)
                     {
                         strFileName = processedArg.Substring("FileName:".Length);
                     };
-                    if (processedArg.ToLower().IndexOf(("FileName2:").ToLower()) != -1)
+                    if (processedArg.ToLower().IndexOf("FileName2:".ToLower()) != -1)
                     {
                         strFileName2 = processedArg.Substring("FileName2:".Length);
                     };
-                    if (processedArg.ToLower().IndexOf((methodIdDelimiter).ToLower()) != -1)
+                    if (processedArg.ToLower().IndexOf(methodIdDelimiter.ToLower()) != -1)
                     {
                         // A non-numeric MethodId ends the program after a message and opens no
                         // window.
@@ -224,27 +224,27 @@ namespace CARMAContextMenuHandler
                             return;
                         };
                     };
-                    if (processedArg.ToLower().IndexOf((forceAttachedDelimiter).ToLower()) != -1)
+                    if (processedArg.ToLower().IndexOf(forceAttachedDelimiter.ToLower()) != -1)
                     {
                         forceAttached = true;
                     };
-                    if (processedArg.ToLower().IndexOf((force64Delimiter).ToLower()) != -1)
+                    if (processedArg.ToLower().IndexOf(force64Delimiter.ToLower()) != -1)
                     {
                         forceBase64 = true;
                     };
-                    if (processedArg.ToLower().IndexOf((hideBlockAttachedDelimiter).ToLower()) != -1)
+                    if (processedArg.ToLower().IndexOf(hideBlockAttachedDelimiter.ToLower()) != -1)
                     {
                         hideBlockAttachedCheckbox = true;
                     };
-                    if (processedArg.ToLower().IndexOf((throwExceptionsDelimiter).ToLower()) != -1)
+                    if (processedArg.ToLower().IndexOf(throwExceptionsDelimiter.ToLower()) != -1)
                     {
                         throwExceptions = true;
                     };
-                    if (processedArg.ToLower().IndexOf((ignoreExtensionDelimiter).ToLower()) != -1)
+                    if (processedArg.ToLower().IndexOf(ignoreExtensionDelimiter.ToLower()) != -1)
                     {
                         ignoreExtensions = true;
                     };
-                    if (processedArg.ToLower().IndexOf((methodNameDelimiter).ToLower()) != -1)
+                    if (processedArg.ToLower().IndexOf(methodNameDelimiter.ToLower()) != -1)
                     {
                         // Enum.Parse ignores case and throws on an unknown name. That exception
                         // reaches the outer handler, which shows its message.
@@ -767,7 +767,7 @@ namespace CARMAContextMenuHandler
                         inProcServerKey.SetValue("Class", ProgId);
                         inProcServerKey.SetValue("CodeBase", "file:///" + assemblyPath);
                         inProcServerKey.SetValue("Assembly", string.Format("{0}, Version={1}, Culture=neutral, PublicKeyToken={2}", assemblyName, version, publicKeyToken));
-                        inProcServerKey.SetValue("RuntimeVersion", string.Format("{0}", runTimeVersion));
+                        inProcServerKey.SetValue("RuntimeVersion", runTimeVersion);
                         // The same values are repeated under a subkey named by the assembly
                         // version, so several registered versions can be told apart.
                         using (RegistryKey inProcServerKeyVersion = CreateSubKey(inProcServerKey, version))
@@ -775,7 +775,7 @@ namespace CARMAContextMenuHandler
                             inProcServerKeyVersion.SetValue("Class", ProgId);
                             inProcServerKeyVersion.SetValue("CodeBase", "file:///" + assemblyPath);
                             inProcServerKeyVersion.SetValue("Assembly", string.Format("{0}, Version={1}, Culture=neutral, PublicKeyToken={2}", assemblyName, version, publicKeyToken));
-                            inProcServerKeyVersion.SetValue("RuntimeVersion", string.Format("{0}", runTimeVersion));
+                            inProcServerKeyVersion.SetValue("RuntimeVersion", runTimeVersion);
                         }
                     }
 

@@ -52,7 +52,7 @@ namespace EOSPKILib
 
         public static string IdOf(X509Certificate certificate)
         {
-            string name = certificate.SubjectDN.GetValueList(X509Name.CN).Cast<string>().FirstOrDefault() ?? certificate.SubjectDN.ToString();
+            string name = certificate.SubjectDN.GetValueList(X509Name.CN).FirstOrDefault() ?? certificate.SubjectDN.ToString();
             return name + " #" + certificate.SerialNumber.ToString(16).ToUpperInvariant();
         }
 
@@ -77,7 +77,7 @@ namespace EOSPKILib
                     {
                         store.Load(stream, new char[0]);
                     }
-                    foreach (string alias in store.Aliases.Cast<string>().Where(store.IsKeyEntry))
+                    foreach (string alias in store.Aliases.Where(store.IsKeyEntry))
                     {
                         X509Certificate certificate = store.GetCertificate(alias).Certificate;
                         result.Add(new StoredCertificate { Id = IdOf(certificate), Certificate = certificate, PrivateKey = store.GetKey(alias).Key });

@@ -53,8 +53,8 @@ namespace CARMAContextMenuHandler.Tests
                     {
                         case "Настройки приложения":
                             loading = Loading();
-                            ((TextBox)Ui.Find(form, "profileFolderTextBox")).Text = Path.Combine(ui.Folder, "profiles");
-                            ((TextBox)Ui.Find(form, "pkiInitStringTextBox")).Text = "STORE_ROOT=\"" + Path.Combine(ui.Folder, "stores") + "\";";
+                            Ui.Find(form, "profileFolderTextBox").Text = Path.Combine(ui.Folder, "profiles");
+                            Ui.Find(form, "pkiInitStringTextBox").Text = "STORE_ROOT=\"" + Path.Combine(ui.Folder, "stores") + "\";";
                             Click(form, "storesButton");
                             Click(form, "saveButton");
                             return true;
@@ -195,7 +195,7 @@ namespace CARMAContextMenuHandler.Tests
                 // Cancel keeps the saved settings, even with the folder changed in the window.
                 ui.Handler = form =>
                 {
-                    ((TextBox)Ui.Find(form, "profileFolderTextBox")).Text = b;
+                    Ui.Find(form, "profileFolderTextBox").Text = b;
                     Click(form, "cancelButton");
                     return true;
                 };
@@ -210,7 +210,7 @@ namespace CARMAContextMenuHandler.Tests
                     ComboBox sign = (ComboBox)Ui.Find(form, "defaultSignProfileComboBox");
                     seen[0] = sign.Text + "," + Ui.Find(form, "defaultEncryptProfileComboBox").Text + "," + Ui.Find(form, "defaultDecryptProfileComboBox").Text;
                     // Index 3 is T3 in folder b, which the user did not choose.
-                    ((TextBox)Ui.Find(form, "profileFolderTextBox")).Text = b;
+                    Ui.Find(form, "profileFolderTextBox").Text = b;
                     seen[1] = sign.Text + "," + sign.Items.Count;
                     sign.SelectedIndex = 2;
                     ((CheckBox)Ui.Find(form, "useSrcFileFolderCheckBox")).Checked = true;

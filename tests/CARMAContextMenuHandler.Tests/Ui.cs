@@ -81,7 +81,8 @@ namespace CARMAContextMenuHandler.Tests
         }
 
         /// <summary>
-        /// Presses the form's button with this text, or sets the result of a message box.
+        /// Sets the form's DialogResult, as pressing its button of that result or answering a
+        /// message box does.
         /// </summary>
         public static void Press(Form form, DialogResult result)
         {

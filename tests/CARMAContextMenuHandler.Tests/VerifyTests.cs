@@ -108,7 +108,7 @@ namespace CARMAContextMenuHandler.Tests
                     }
                     else if (form.Text == "Введите имя, под которым следует сохранить извлеченный файл:")
                     {
-                        ((Button)form.AcceptButton).PerformClick();
+                        form.AcceptButton.PerformClick();
                     }
                     else
                     {
