@@ -69,10 +69,11 @@ namespace CARMAContextMenuHandler.Tests
             }
         }
 
-        // Waits for the run of the program that the operation starts to mail its result.
+        // Waits for the run of the program that the operation starts to mail its result. The
+        // stand-in creates the message file before it writes it, so an empty file is waited on.
         private static string[] Mailed(Ui ui)
         {
-            for (int i = 0; i < 300 && Outbox(ui).Length == 0; i++)
+            for (int i = 0; i < 300 && !Outbox(ui).Any(message => message != ""); i++)
             {
                 Thread.Sleep(100);
             }
